@@ -1,0 +1,11 @@
+namespace _Project.Develop.Runtime.Gameplay.Dialogues
+{
+    public enum DialogueAdvanceMode
+    {
+        /// <summary>
+        /// Manual is zero, the default value.
+        /// </summary>
+        Manual,
+        Timed
+    }
+}

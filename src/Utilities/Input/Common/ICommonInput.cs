@@ -1,0 +1,18 @@
+using System;
+
+namespace _Project.Develop.Runtime.Utilities.Input.Common
+{
+    public interface ICommonInput
+    {
+        CommonInputMode CurrentMode { get; }
+
+        event Action ModeChanged;
+        event Action PausePressed;
+        event Action CancelPressed;
+
+        /// <summary>
+        /// The mode changes only through SetMode; ModeChanged passes no arguments.
+        /// </summary>
+        void SetMode(CommonInputMode mode);
+    }
+}
