@@ -259,7 +259,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
             token.ThrowIfCancellationRequested();
             // If the dialogue cannot play the line, the clip is played alone without subtitles, so
             // the audio is still heard.
-            if (result is DialogueResult.MissingNode or DialogueResult.MissingClip or DialogueResult.Failed)
+            if (result is DialogueResult.Unavailable or DialogueResult.Failed)
             {
                 await PlayIntroClipAsync(source, clip, token);
             }

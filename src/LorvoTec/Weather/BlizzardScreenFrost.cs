@@ -25,7 +25,7 @@ namespace LorvoTec.Weather
         /// </summary>
         private bool CanShow => _stove != null
             && _enabledInGame
-            && _appState?.Current is AppState.GameplayPlay or AppState.Pause;
+            && _appState?.Current is AppState.Gameplay or AppState.Paused;
 
         internal void Bind(StoveController stove, AppStateService appState)
         {

@@ -44,9 +44,9 @@ namespace _Project.Develop.Runtime.Gameplay.Characters.Controllers
 
         protected override void UpdateLogic(float deltaTime)
         {
-            // No looking in UI or dialogue mode, or while the optional callback returns true. A
-            // null callback never blocks.
-            if (_characterInput.CurrentMode is CommonInputMode.UI or CommonInputMode.Dialogue || _blocksLook?.Invoke() == true) return;
+            // No looking in UI mode (dialogue uses it too), or while the optional callback returns
+            // true. A null callback never blocks.
+            if (_characterInput.CurrentMode is CommonInputMode.UI || _blocksLook?.Invoke() == true) return;
             Vector2 lookDelta = _characterInput.Look;
             // A zero look delta is skipped.
             if (lookDelta.sqrMagnitude <= Mathf.Epsilon) return;

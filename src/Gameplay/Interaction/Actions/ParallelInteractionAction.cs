@@ -19,7 +19,7 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
         /// A null list reads as an empty group instead of throwing.
         /// </summary>
         IEnumerable<MonoBehaviour> IInteractionActionGroup.ReferencedActions =>
-            _actions ?? System.Array.Empty<MonoBehaviour>();
+            _actions ?? (IEnumerable<MonoBehaviour>)System.Array.Empty<MonoBehaviour>();
 
         public async Task<InteractionResult> ExecuteAsync(
             InteractionContext context,

@@ -320,9 +320,9 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Controllers
                 SetTarget(null);
             }
 
-            // Only cutscene mode cancels the running interaction. Other non-gameplay modes just
-            // drop grips and focus.
-            if (mode == CommonInputMode.Cutscene)
+            // Only disabled input cancels the running interaction. UI mode (cutscenes, dialogue,
+            // pause) just drops grips and focus.
+            if (mode == CommonInputMode.Disabled)
             {
                 _version++;
                 _operation?.Cancel();

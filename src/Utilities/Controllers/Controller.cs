@@ -1,0 +1,44 @@
+namespace _Project.Develop.Runtime.Utilities.Controllers
+{
+    /// <summary>
+    /// Logic updated from outside; UpdateLogic runs only while the controller is enabled.
+    /// </summary>
+    public abstract class Controller
+    {
+        public bool IsEnabled { get; private set; }
+
+        public void Enable()
+        {
+            if (IsEnabled)
+                return;
+
+            IsEnabled = true;
+            OnEnable();
+        }
+
+        public void Disable()
+        {
+            if (IsEnabled == false)
+                return;
+
+            IsEnabled = false;
+            OnDisable();
+        }
+
+        public void Update(float deltaTime)
+        {
+            if (IsEnabled)
+                UpdateLogic(deltaTime);
+        }
+
+        protected abstract void UpdateLogic(float deltaTime);
+
+        protected virtual void OnEnable()
+        {
+        }
+
+        protected virtual void OnDisable()
+        {
+        }
+    }
+}

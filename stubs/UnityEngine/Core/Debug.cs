@@ -1,0 +1,27 @@
+// Stand-in for UnityEngine.Debug (engine): log lines to standard output.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static bool isDebugBuild => false;
+
+        public static void Log(object message) => Write("", message);
+        public static void Log(object message, Object context) => Write("", message);
+        public static void LogWarning(object message) => Write("Warning: ", message);
+        public static void LogWarning(object message, Object context) => Write("Warning: ", message);
+        public static void LogError(object message) => Write("Error: ", message);
+        public static void LogError(object message, Object context) => Write("Error: ", message);
+        public static void LogException(Exception exception) => Write("Exception: ", exception);
+        public static void LogException(Exception exception, Object context) => Write("Exception: ", exception);
+
+        private static void Write(string prefix, object message)
+        {
+            lock (Console.Out)
+            {
+                Console.Out.WriteLine(prefix + (message ?? "Null"));
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for UnityEngine.Random (engine): seeded pseudo-random numbers.
+using System;
+
+namespace UnityEngine
+{
+    public static class Random
+    {
+        private static System.Random _rng = new System.Random();
+
+        public static void InitState(int seed) => _rng = new System.Random(seed);
+
+        public static float value => (float)_rng.NextDouble();
+
+        // Inclusive of both ends.
+        public static float Range(float minInclusive, float maxInclusive) =>
+            minInclusive + (maxInclusive - minInclusive) * (float)(_rng.Next(0, 1 << 24) / (double)((1 << 24) - 1));
+
+        public static int Range(int minInclusive, int maxExclusive) =>
+            maxExclusive <= minInclusive ? minInclusive : _rng.Next(minInclusive, maxExclusive);
+    }
+}

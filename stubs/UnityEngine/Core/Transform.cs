@@ -1,0 +1,340 @@
+// Stand-in for UnityEngine.Transform (engine): hierarchy and local/world space.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public partial class Transform : Component, IEnumerable
+    {
+        internal Transform _parent;
+        internal readonly List<Transform> _children = new List<Transform>();
+        private Vector3 _localPosition;
+        private Quaternion _localRotation = Quaternion.identity;
+        private Vector3 _localScale = Vector3.one;
+
+        // Matrices are cached until any transform anywhere changes.
+        private static int _version;
+        private int _matrixVersion = -1;
+        private int _inverseVersion = -1;
+        private Matrix4x4 _matrix;
+        private Matrix4x4 _inverse;
+
+        internal Transform()
+        {
+        }
+
+        public Vector3 localPosition
+        {
+            get => _localPosition;
+            set
+            {
+                _localPosition = value;
+                _version++;
+            }
+        }
+
+        public Quaternion localRotation
+        {
+            get => _localRotation;
+            set
+            {
+                _localRotation = value.normalized;
+                _version++;
+            }
+        }
+
+        public Vector3 localScale
+        {
+            get => _localScale;
+            set
+            {
+                _localScale = value;
+                _version++;
+            }
+        }
+
+        public Vector3 localEulerAngles { get => _localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+
+        public Vector3 position
+        {
+            get => _parent == null ? _localPosition : _parent.localToWorldMatrix.MultiplyPoint3x4(_localPosition);
+            set => localPosition = _parent == null ? value : _parent.worldToLocalMatrix.MultiplyPoint3x4(value);
+        }
+
+        public Quaternion rotation
+        {
+            get => _parent == null ? _localRotation : (_parent.rotation * _localRotation).normalized;
+            set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
+        }
+
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 lossyScale => _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale);
+
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
+
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                if (_matrixVersion != _version)
+                {
+                    Matrix4x4 local = Matrix4x4.TRS(_localPosition, _localRotation, _localScale);
+                    _matrix = _parent == null ? local : _parent.localToWorldMatrix * local;
+                    _matrixVersion = _version;
+                }
+                return _matrix;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix
+        {
+            get
+            {
+                if (_inverseVersion != _version)
+                {
+                    _inverse = localToWorldMatrix.inverse;
+                    _inverseVersion = _version;
+                }
+                return _inverse;
+            }
+        }
+
+        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
+        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
+
+        public void SetPositionAndRotation(Vector3 p, Quaternion r)
+        {
+            position = p;
+            rotation = r;
+        }
+
+        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r)
+        {
+            localPosition = p;
+            localRotation = r;
+        }
+
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
+
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            Quaternion delta = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self)
+            {
+                localRotation = _localRotation * delta;
+            }
+            else
+            {
+                rotation = delta * rotation;
+            }
+        }
+
+        public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
+            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+
+        // ---- hierarchy ----
+
+        public Transform parent
+        {
+            get => _parent;
+            set => SetParent(value, true);
+        }
+
+        public Transform root => _parent == null ? this : _parent.root;
+        public int childCount => _children.Count;
+        public Transform GetChild(int index) => _children[index];
+
+        public void SetParent(Transform p) => SetParent(p, true);
+
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == null)
+            {
+                p = null;
+            }
+            if (ReferenceEquals(p, _parent))
+            {
+                return;
+            }
+            if (p != null && p.IsChildOf(this))
+            {
+                Debug.LogError($"Can't parent {name} under its own child {p.name}.", this);
+                return;
+            }
+            GameObject go = _gameObject;
+            Vector3 worldPosition = position;
+            Quaternion worldRotation = rotation;
+            Vector3 worldScale = lossyScale;
+            bool wasInScene = go._scene != null;
+            bool wasActive = go.activeInHierarchy;
+            Detach();
+            AttachTo(p);
+            if (worldPositionStays)
+            {
+                position = worldPosition;
+                rotation = worldRotation;
+                Vector3 parentScale = p == null ? Vector3.one : p.lossyScale;
+                localScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
+            }
+            if (go._scene != null && (!wasInScene || wasActive != go.activeInHierarchy))
+            {
+                EngineLoop.RefreshTree(go);
+            }
+        }
+
+        private static float Divide(float a, float b) => b == 0f ? a : a / b;
+
+        // Leaves the parent (or the scene's roots) without touching local values or messages.
+        internal void Detach()
+        {
+            _version++;
+            if (_parent != null)
+            {
+                _parent._children.Remove(this);
+                _parent = null;
+            }
+            else
+            {
+                _gameObject._scene?.roots.Remove(_gameObject);
+            }
+        }
+
+        // Joins p (or, for null, the roots of the object's scene); the subtree takes p's scene.
+        internal void AttachTo(Transform p)
+        {
+            _version++;
+            if (p == null)
+            {
+                _gameObject._scene?.roots.Add(_gameObject);
+                return;
+            }
+            _parent = p;
+            p._children.Add(this);
+            SetSceneOfTree(p._gameObject._scene);
+        }
+
+        internal void SetSceneOfTree(SceneData scene)
+        {
+            foreach (GameObject go in CollectTree())
+            {
+                bool entering = go._scene == null && scene != null;
+                go._scene = scene;
+                if (entering)
+                {
+                    go._components.ForEach(EngineLoop.Register);
+                }
+            }
+        }
+
+        public bool IsChildOf(Transform p)
+        {
+            for (Transform t = this; t != null; t = t._parent)
+            {
+                if (ReferenceEquals(t, p))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // Direct children by name; '/' separates levels.
+        public Transform Find(string n)
+        {
+            Transform current = this;
+            foreach (string part in n.Split('/'))
+            {
+                current = current._children.Find(c => c.name == part);
+                if (current == null)
+                {
+                    return null;
+                }
+            }
+            return current;
+        }
+
+        private List<Transform> Siblings => _parent != null ? _parent._children : null;
+
+        public int GetSiblingIndex() =>
+            Siblings?.IndexOf(this) ?? _gameObject._scene?.roots.IndexOf(_gameObject) ?? 0;
+
+        public void SetSiblingIndex(int index)
+        {
+            if (Siblings is List<Transform> siblings)
+            {
+                siblings.Remove(this);
+                siblings.Insert(Math.Clamp(index, 0, siblings.Count), this);
+            }
+            else if (_gameObject._scene is SceneData scene)
+            {
+                scene.roots.Remove(_gameObject);
+                scene.roots.Insert(Math.Clamp(index, 0, scene.roots.Count), _gameObject);
+            }
+        }
+
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+        public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
+
+        // This object and all below it, depth first.
+        internal List<GameObject> CollectTree()
+        {
+            var list = new List<GameObject>();
+            Collect(list);
+            return list;
+        }
+
+        private void Collect(List<GameObject> list)
+        {
+            list.Add(_gameObject);
+            foreach (Transform child in _children.ToArray())
+            {
+                child.Collect(list);
+            }
+        }
+
+        internal void CopyLocal(Transform from)
+        {
+            _localPosition = from._localPosition;
+            _localRotation = from._localRotation;
+            _localScale = from._localScale;
+            _version++;
+        }
+
+        // A component of a Transform-derived type (RectTransform) takes this one's place.
+        internal Transform ReplaceWith(Type type)
+        {
+            var replacement = (Transform)Activator.CreateInstance(type, true);
+            replacement._gameObject = _gameObject;
+            replacement.CopyLocal(this);
+            replacement._parent = _parent;
+            if (_parent != null)
+            {
+                _parent._children[_parent._children.IndexOf(this)] = replacement;
+            }
+            replacement._children.AddRange(_children);
+            _children.ForEach(c => c._parent = replacement);
+            _children.Clear();
+            _gameObject._components[_gameObject._components.IndexOf(this)] = replacement;
+            _gameObject._transform = replacement;
+            _destroyed = true;
+            return replacement;
+        }
+    }
+
+    public enum Space
+    {
+        World = 0,
+        Self = 1,
+    }
+}

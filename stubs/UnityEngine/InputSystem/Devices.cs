@@ -1,0 +1,229 @@
+// Stand-in for the Input System's devices (Keyboard, Mouse, Key); their state is set through InputDevicesState.
+using System;
+using UnityEngine.InputSystem.Controls;
+
+namespace UnityEngine.InputSystem
+{
+    public abstract class InputDevice
+    {
+        public string name { get; protected set; }
+
+        internal abstract InputControl Find(string controlName);
+
+        internal abstract void Update();
+
+        internal abstract void Clear();
+
+        // Resolves "<Keyboard>/e", "<Mouse>/scroll/y" and the like; null for other devices.
+        internal static InputControl Resolve(string path)
+        {
+            if (string.IsNullOrEmpty(path) || path[0] != '<')
+            {
+                return null;
+            }
+
+            int close = path.IndexOf('>');
+
+            if (close < 0 || close + 2 > path.Length)
+            {
+                return null;
+            }
+
+            string deviceName = path.Substring(1, close - 1);
+            InputDevice device = string.Equals(deviceName, "Keyboard", StringComparison.OrdinalIgnoreCase)
+                ? Keyboard.current
+                : string.Equals(deviceName, "Mouse", StringComparison.OrdinalIgnoreCase) ? Mouse.current : null;
+            string[] parts = path.Substring(close + 2).Split('/');
+            InputControl control = device?.Find(parts[0]);
+
+            for (int i = 1; control != null && i < parts.Length; i++)
+            {
+                control = control.Child(parts[i]);
+            }
+
+            return control;
+        }
+    }
+
+    public class Keyboard : InputDevice
+    {
+        private readonly KeyControl[] _keys;
+
+        private Keyboard()
+        {
+            name = "Keyboard";
+            Key[] keys = (Key[])Enum.GetValues(typeof(Key));
+            _keys = new KeyControl[keys.Length];
+
+            foreach (Key key in keys)
+            {
+                // Unity's control names: "e", "space", "upArrow", "1" for Digit1.
+                string keyName = key.ToString();
+                keyName = keyName.StartsWith("Digit", StringComparison.Ordinal)
+                    ? keyName.Substring(5)
+                    : char.ToLowerInvariant(keyName[0]) + keyName.Substring(1);
+                _keys[(int)key] = new KeyControl(keyName, this, key);
+            }
+        }
+
+        public static Keyboard current { get; } = new Keyboard();
+
+        public KeyControl this[Key key] => _keys[(int)key];
+        public KeyControl eKey => this[Key.E];
+        public KeyControl escapeKey => this[Key.Escape];
+        public KeyControl spaceKey => this[Key.Space];
+        public KeyControl enterKey => this[Key.Enter];
+
+        internal override InputControl Find(string controlName)
+        {
+            for (int i = 1; i < _keys.Length; i++)
+            {
+                if (string.Equals(_keys[i].name, controlName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return _keys[i];
+                }
+            }
+
+            return null;
+        }
+
+        internal override void Update()
+        {
+            foreach (KeyControl key in _keys)
+            {
+                key.Update();
+            }
+        }
+
+        internal override void Clear()
+        {
+            foreach (KeyControl key in _keys)
+            {
+                key.Clear();
+            }
+        }
+    }
+
+    public class Mouse : InputDevice
+    {
+        internal Vector2 _pendingDelta;
+        internal Vector2 _pendingScroll;
+        internal Vector2 _pendingPosition;
+
+        private Mouse()
+        {
+            name = "Mouse";
+            position = new Vector2Control("position", this);
+            delta = new Vector2Control("delta", this);
+            scroll = new Vector2Control("scroll", this);
+            leftButton = new ButtonControl("leftButton", this);
+            rightButton = new ButtonControl("rightButton", this);
+            middleButton = new ButtonControl("middleButton", this);
+        }
+
+        public static Mouse current { get; } = new Mouse();
+
+        public Vector2Control position { get; }
+        public Vector2Control delta { get; }
+        public Vector2Control scroll { get; }
+        public ButtonControl leftButton { get; }
+        public ButtonControl rightButton { get; }
+        public ButtonControl middleButton { get; }
+
+        internal ButtonControl Button(int button) => button switch
+        {
+            0 => leftButton,
+            1 => rightButton,
+            2 => middleButton,
+            _ => throw new ArgumentOutOfRangeException(nameof(button))
+        };
+
+        internal override InputControl Find(string controlName)
+        {
+            foreach (InputControl control in new InputControl[] { position, delta, scroll, leftButton, rightButton, middleButton })
+            {
+                if (string.Equals(control.name, controlName, StringComparison.OrdinalIgnoreCase))
+                {
+                    return control;
+                }
+            }
+
+            return null;
+        }
+
+        internal override void Update()
+        {
+            // Delta and scroll hold what arrived since the last update, for one frame.
+            position._value = _pendingPosition;
+            delta._value = _pendingDelta;
+            scroll._value = _pendingScroll;
+            _pendingDelta = _pendingScroll = Vector2.zero;
+
+            for (int i = 0; i < 3; i++)
+            {
+                Button(i).Update();
+            }
+        }
+
+        internal override void Clear()
+        {
+            position._value = delta._value = scroll._value = Vector2.zero;
+            _pendingPosition = _pendingDelta = _pendingScroll = Vector2.zero;
+
+            for (int i = 0; i < 3; i++)
+            {
+                Button(i).Clear();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Drives the stand-in's devices (player and tests). Changes are seen from the next frame's
+    /// input update on; a press and release between two frames still counts as a press.
+    /// </summary>
+    public static class InputDevicesState
+    {
+        public static void SetKey(Key key, bool down) => Keyboard.current[key].Set(down);
+
+        /// <summary>0 left, 1 right, 2 middle.</summary>
+        public static void SetMouseButton(int button, bool down) => Mouse.current.Button(button).Set(down);
+
+        /// <summary>Adds to the delta of the next frame (and moves the pointer).</summary>
+        public static void MoveMouse(Vector2 delta)
+        {
+            Mouse.current._pendingDelta += delta;
+            Mouse.current._pendingPosition += delta;
+        }
+
+        public static void SetMousePosition(Vector2 position) => Mouse.current._pendingPosition = position;
+
+        /// <summary>Adds to the vertical scroll of the next frame.</summary>
+        public static void Scroll(float y) => Mouse.current._pendingScroll += new Vector2(0f, y);
+
+        public static void ReleaseAll()
+        {
+            foreach (Key key in Enum.GetValues(typeof(Key)))
+            {
+                Keyboard.current[key].Set(false);
+            }
+
+            for (int i = 0; i < 3; i++)
+            {
+                Mouse.current.Button(i).Set(false);
+            }
+
+            Mouse.current._pendingDelta = Mouse.current._pendingScroll = Vector2.zero;
+        }
+    }
+
+    public enum Key
+    {
+        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash,
+        LeftBracket, RightBracket, Minus, Equals,
+        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
+        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape,
+        LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, PageDown, PageUp, Home, End, Insert, Delete,
+        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
+    }
+}
