@@ -52,13 +52,15 @@ namespace Program.Tests
         }
 
         /// <summary>Resolves from the running scene's container, as its bootstrap does.</summary>
-        protected static T Resolve<T>()
+        protected static T Resolve<T>() => SceneContainer().Resolve<T>();
+
+        /// <summary>The running scene's container, a child of the project container.</summary>
+        protected static DIContainer SceneContainer()
         {
             SceneBootstrap bootstrap = Object.FindAnyObjectByType<SceneBootstrap>();
-            var container = (DIContainer)bootstrap.GetType()
+            return (DIContainer)bootstrap.GetType()
                 .GetField("_container", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .GetValue(bootstrap);
-            return container.Resolve<T>();
         }
 
         /// <summary>Runs a coroutine on the game's coroutine performer until it ends.</summary>

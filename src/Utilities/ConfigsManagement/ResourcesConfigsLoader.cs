@@ -2,6 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using _Project.Develop.Runtime.Configs;
+using _Project.Develop.Runtime.Configs.Gameplay.Hero;
+using _Project.Develop.Runtime.Configs.UI;
+using _Project.Develop.Runtime.Configs.UI.Interaction;
 using _Project.Develop.Runtime.Utilities.AssetsManagement;
 using Object = UnityEngine.Object;
 
@@ -17,6 +20,9 @@ namespace _Project.Develop.Runtime.Utilities.ConfigsManagement
         private readonly Dictionary<Type, string> _configsPaths = new Dictionary<Type, string>
         {
             { typeof(GameSettingsConfig), "Configs/GameSettingsConfig" },
+            { typeof(HeroConfig), "Configs/Gameplay/Hero/HeroConfig" },
+            { typeof(OutlineConfig), "Configs/UI/OutlineConfig" },
+            { typeof(InputHintIconsConfig), "Configs/UI/Interaction/InputHintIconsConfig" },
         };
 
         public ResourcesConfigsLoader(ResourcesAssetsLoader assetsLoader)

@@ -1,5 +1,5 @@
-// Stand-in for Unity's serialization and inspector attributes (engine); only RequireComponent,
-// DisallowMultipleComponent, DefaultExecutionOrder and FormerlySerializedAs change behaviour here.
+// Stand-in for Unity's serialization and inspector attributes (engine).
+// Only RequireComponent, DisallowMultipleComponent, DefaultExecutionOrder and FormerlySerializedAs change behaviour here.
 using System;
 
 namespace UnityEngine

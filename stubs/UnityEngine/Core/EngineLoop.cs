@@ -122,15 +122,19 @@ namespace UnityEngine
             Raise(Resetting);
         }
 
+        // Every subscriber runs even when one throws.
         private static void Raise(Action action)
         {
-            try
+            foreach (Action handler in action?.GetInvocationList() ?? Array.Empty<Delegate>())
             {
-                action?.Invoke();
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
+                try
+                {
+                    handler();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
 
