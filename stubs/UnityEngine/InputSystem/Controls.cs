@@ -16,8 +16,6 @@ namespace UnityEngine.InputSystem
 
         internal virtual bool IsVector => false;
 
-        public float EvaluateMagnitude() => ReadVector().magnitude;
-
         // Value as a vector (x alone for axes and buttons), for actions and composites.
         internal abstract Vector2 ReadVector();
 

@@ -117,11 +117,6 @@ namespace UnityEngine.InputSystem
                 return (TValue)(object)_value.x;
             }
 
-            if (typeof(TValue) == typeof(bool))
-            {
-                return (TValue)(object)_down;
-            }
-
             throw new InvalidOperationException(
                 $"Cannot read value of type '{typeof(TValue).Name}' from action '{this}'");
         }

@@ -196,14 +196,6 @@ namespace UnityEngine.InputSystem
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
 
-        /// <summary>The control's name with a capital first letter, e.g. "E" or "Space".</summary>
-        public string ToDisplayString()
-        {
-            string control = effectivePath ?? string.Empty;
-            control = control.Substring(control.LastIndexOf('/') + 1);
-            return control.Length == 0 ? control : char.ToUpperInvariant(control[0]) + control.Substring(1);
-        }
-
         public override string ToString() => effectivePath;
     }
 
