@@ -4,12 +4,9 @@ using _Project.Develop.Runtime.Gameplay.Infrastructure;
 using _Project.Develop.Runtime.Gameplay.Items;
 using _Project.Develop.Runtime.Gameplay.Stove;
 using _Project.Develop.Runtime.Infrastructure.AppStates;
-using _Project.Develop.Runtime.Utilities.Input.Common;
 using _Project.Develop.Runtime.Utilities.SceneManagement;
 using LorvoTec.Weather;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -237,22 +234,13 @@ namespace Program.Tests
             Assert.True(RenderSettings.fog);
         }
 
-        // The gameplay scene of example/Scenes.cs (less the intro's clips) with the weather and a
-        // plain day flow (stove and baby) that the bootstrap finds among the roots; started as the
-        // program does.
+        // The gameplay scene of example/Scenes.cs with the weather and a plain day flow (stove and
+        // baby) that the bootstrap finds among the roots; started as the program does.
         private void StartGameplayScene()
         {
             SceneManager.Define(Scenes.Gameplay, () =>
             {
-                var bootstrap = new GameObject(nameof(GameplaySceneBootstrap)).AddComponent<GameplaySceneBootstrap>();
-                SerializedFields.Set(bootstrap, "_uiInput", new GameObject("EventSystem", typeof(EventSystem)).AddComponent<CommonInputUIBinding>());
-                var spawn = new GameObject("SpawnPoint").transform;
-                spawn.position = new Vector3(0f, 0.05f, 0f);
-                SerializedFields.Set(bootstrap, "_spawnPosition", spawn);
-                SerializedFields.Set(bootstrap, "_cinematicMixer", Resources.Load<AudioMixerGroup>("Audio/Cinematic"));
-                GameObject floor = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                floor.transform.position = new Vector3(0f, -0.5f, 0f);
-                floor.transform.localScale = new Vector3(60f, 1f, 60f);
+                GameScenes.BuildGameplayScene();
                 BuildWeather();
                 var world = new GameObject("GameFlow").AddComponent<DayWorldState>();
                 SerializedFields.Set(world, "_stove", new GameObject("Stove").AddComponent<StoveController>());
