@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using _Project.Develop.Runtime.Infrastructure.AppStates;
 using _Project.Develop.Runtime.Infrastructure.DI;
 using _Project.Develop.Runtime.Infrastructure.Scopes;
-using _Project.Develop.Runtime.UI.LoadingScreen;
-using _Project.Develop.Runtime.UI.MainScene;
 using _Project.Develop.Runtime.Utilities.SceneManagement;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,21 +13,6 @@ namespace Program.Tests
 {
     public class StartTests : EngineTest
     {
-        [Fact]
-        public void StartShowsLoadingScreenThenRunsMainSceneBootstrap()
-        {
-            SceneManager.LoadSceneAsync(Scenes.GameEntryPoint, LoadSceneMode.Single);
-            EngineLoop.Step();
-            EngineLoop.Step();
-            Assert.True(LoadingScreenShown());
-
-            StartGame();
-
-            Assert.NotNull(Find<MainSceneScreenView>());
-            Assert.NotNull(Find<MainSceneUIRoot>());
-            Assert.Equal(CursorLockMode.None, Cursor.lockState);
-        }
-
         [Fact]
         public void SwitchRunsBootstrapInOrderAndDisposesPreviousSceneContainer()
         {

@@ -9,11 +9,11 @@ namespace _Project.Develop.Runtime.Utilities.Audio
     /// </summary>
     public class AudioService
     {
-        public const string MixerPath = "Audio/MainMixer";
-        public const string MasterVolumeParameter = "MasterVolume";
-        public const string MusicVolumeParameter = "MusicVolume";
-        public const string SoundVolumeParameter = "SoundVolume";
-        public const float MinDecibels = -80f;
+        private const string MixerPath = "Audio/MainMixer";
+        private const string MasterVolumeParameter = "MasterVolume";
+        private const string MusicVolumeParameter = "MusicVolume";
+        private const string SoundVolumeParameter = "SoundVolume";
+        private const float MinDecibels = -80f;
 
         private readonly AudioMixer _mixer;
 
@@ -34,7 +34,7 @@ namespace _Project.Develop.Runtime.Utilities.Audio
         /// <summary>
         /// 1 gives 0 dB, 0.5 about -6 dB, and 0 or less the floor of -80 dB.
         /// </summary>
-        public static float ToDecibels(float volume)
+        private static float ToDecibels(float volume)
         {
             volume = Mathf.Clamp01(volume);
             return volume <= 0f ? MinDecibels : Math.Max(MinDecibels, 20f * (float)Math.Log10(volume));
