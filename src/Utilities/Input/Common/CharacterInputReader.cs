@@ -9,13 +9,12 @@ namespace _Project.Develop.Runtime.Utilities.Input.Common
 {
     /// <summary>
     /// Reads Move, Look and Jump from the Global map of the common actions, which CommonInputReader
-    /// enables only in Gameplay mode. Another ICommonInput gets its own copy of the actions, enabled
-    /// the same way.
+    /// enables only in Gameplay mode. Like the scene bootstraps, it needs the common input to be a
+    /// CommonInputReader.
     /// </summary>
     public sealed class CharacterInputReader : ICharacterInput, IInitializable, IDisposable
     {
         private readonly ICommonInput _commonInput;
-        private readonly CommonInputActions _ownActions;
         private readonly CommonInputActions.GlobalActions _global;
         private bool _initialized;
         private bool _disposed;
@@ -25,16 +24,7 @@ namespace _Project.Develop.Runtime.Utilities.Input.Common
         public CharacterInputReader(ICommonInput commonInput)
         {
             _commonInput = commonInput ?? throw new ArgumentNullException(nameof(commonInput));
-
-            if (commonInput is CommonInputReader reader)
-            {
-                _global = reader.Actions.Global;
-            }
-            else
-            {
-                _ownActions = new CommonInputActions();
-                _global = _ownActions.Global;
-            }
+            _global = ((CommonInputReader)commonInput).Actions.Global;
         }
 
         public CommonInputMode CurrentMode => _commonInput.CurrentMode;
@@ -57,24 +47,6 @@ namespace _Project.Develop.Runtime.Utilities.Input.Common
 
             _initialized = true;
             _global.Jump.performed += OnJump;
-
-            if (_ownActions != null)
-            {
-                _commonInput.ModeChanged += UpdateMode;
-                UpdateMode();
-            }
-        }
-
-        private void UpdateMode()
-        {
-            if (CanRead)
-            {
-                _global.Enable();
-            }
-            else
-            {
-                _global.Disable();
-            }
         }
 
         private void OnJump(InputAction.CallbackContext context)
@@ -97,13 +69,6 @@ namespace _Project.Develop.Runtime.Utilities.Input.Common
             if (_initialized)
             {
                 _global.Jump.performed -= OnJump;
-            }
-
-            if (_ownActions != null)
-            {
-                _commonInput.ModeChanged -= UpdateMode;
-                _ownActions.Disable();
-                _ownActions.Dispose();
             }
 
             JumpPressed = null;
