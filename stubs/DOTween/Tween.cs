@@ -2,109 +2,49 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace DG.Tweening
 {
-    public delegate void TweenCallback();
-
-    public enum LoopType
-    {
-        Restart,
-        Yoyo,
-        Incremental
-    }
-
-    // The In/Out/InOut power eases (Quad..Quint) must stay in this order.
     public enum Ease
     {
-        Unset,
-        Linear,
-        InSine,
-        OutSine,
-        InOutSine,
-        InQuad,
         OutQuad,
-        InOutQuad,
-        InCubic,
-        OutCubic,
-        InOutCubic,
-        InQuart,
-        OutQuart,
-        InOutQuart,
-        InQuint,
-        OutQuint,
-        InOutQuint,
-        InExpo,
-        OutExpo,
-        InOutExpo,
-        InCirc,
-        OutCirc,
-        InOutCirc,
-        InBack,
-        OutBack,
-        InOutBack
+        OutBack
     }
 
     public abstract class Tween
     {
-        public TweenCallback onComplete;
-        public TweenCallback onKill;
-        public TweenCallback onUpdate;
-
         internal object Target;
-        internal GameObject Link;
-        internal bool Linked;
         internal Sequence Parent;
         internal float StartTime;
         internal float Duration;
-        internal float Delay;
         internal float Elapsed;
-        internal int Loops = 1;
-        internal LoopType LoopKind;
         internal Ease EaseType = Ease.OutQuad;
         internal bool Unscaled;
-        internal bool AutoKill = true;
-        internal bool Playing = true;
         internal bool Active = true;
         internal bool Started;
         internal bool Completed;
-        private TaskCompletionSource<bool> _finished;
 
-        internal float FullDuration => Loops < 0 ? float.PositiveInfinity : Delay + Duration * Loops;
+        // Its target was destroyed.
+        internal bool IsDead => Target is UnityEngine.Object target && target == null;
 
-        // Its target or linked GameObject was destroyed.
-        internal bool IsDead =>
-            (Target is UnityEngine.Object target && target == null) || (Linked && Link == null);
-
-        internal Task Finished => (_finished ??= NewFinished()).Task;
-
-        private TaskCompletionSource<bool> NewFinished()
+        internal virtual void Startup()
         {
-            TaskCompletionSource<bool> source = new TaskCompletionSource<bool>();
-
-            if (!Active || Completed)
-                source.SetResult(true);
-
-            return source;
         }
 
-        internal abstract void Startup();
-
-        // Applies the position within one loop (0..1).
+        // Applies the position (0..1).
         internal abstract void Apply(float position);
 
-        // Moves to a time since this tween's start (delay included).
+        // Moves to a time since this tween's start.
         internal void Goto(float time)
         {
-            float local = time - Delay;
+            bool done = time >= Duration;
 
-            if (local < 0f)
+            if (time < 0f)
             {
                 if (!Started)
                     return;
-                local = 0f;
+                time = 0f;
             }
 
             if (!Started)
@@ -113,121 +53,32 @@ namespace DG.Tweening
                 Startup();
             }
 
-            float position = 1f;
-
-            if (Duration > 0f)
-            {
-                int loop = (int)(local / Duration);
-                position = local / Duration - loop;
-
-                if (Loops >= 0 && loop >= Loops)
-                {
-                    loop = Loops - 1;
-                    position = 1f;
-                }
-
-                if (LoopKind == LoopType.Yoyo && loop % 2 == 1)
-                    position = 1f - position;
-            }
-
-            Apply(position);
-            onUpdate?.Invoke();
-            bool done = Loops >= 0 && time >= FullDuration;
-
-            if (done && !Completed)
-            {
-                Completed = true;
-                onComplete?.Invoke();
-                _finished?.TrySetResult(true);
-            }
-            else if (!done)
-            {
-                Completed = false;
-            }
+            Apply(Duration > 0f && time < Duration ? time / Duration : 1f);
+            Completed = done;
         }
 
-        internal void DoKill(bool complete)
+        internal void DoKill()
         {
-            if (!Active || Parent != null)
-                return;
-
-            if (complete && !Completed && Loops >= 0)
-                Goto(Elapsed = FullDuration);
-
-            Deactivate();
-            onKill?.Invoke();
-        }
-
-        internal virtual void Deactivate()
-        {
-            Active = false;
-            _finished?.TrySetResult(true);
+            if (Parent == null)
+                Active = false;
         }
 
         internal static float Evaluate(Ease ease, float t)
         {
-            const float back = 1.70158f;
-            int power = ease - Ease.InQuad;
-
-            if (power >= 0 && power < 12)
+            if (ease == Ease.OutBack)
             {
-                int p = 2 + power / 3;
-
-                return (power % 3) switch
-                {
-                    0 => MathF.Pow(t, p),
-                    1 => 1f - MathF.Pow(1f - t, p),
-                    _ => t < 0.5f ? 0.5f * MathF.Pow(2f * t, p) : 1f - 0.5f * MathF.Pow(2f - 2f * t, p)
-                };
+                const float back = 1.70158f;
+                t -= 1f;
+                return t * t * ((back + 1f) * t + back) + 1f;
             }
 
-            switch (ease)
-            {
-                case Ease.Linear:
-                    return t;
-                case Ease.InSine:
-                    return 1f - MathF.Cos(t * MathF.PI / 2f);
-                case Ease.OutSine:
-                    return MathF.Sin(t * MathF.PI / 2f);
-                case Ease.InOutSine:
-                    return 0.5f * (1f - MathF.Cos(MathF.PI * t));
-                case Ease.InExpo:
-                    return t <= 0f ? 0f : MathF.Pow(2f, 10f * (t - 1f));
-                case Ease.OutExpo:
-                    return t >= 1f ? 1f : 1f - MathF.Pow(2f, -10f * t);
-                case Ease.InOutExpo:
-                    if (t <= 0f || t >= 1f)
-                        return t <= 0f ? 0f : 1f;
-                    return t < 0.5f ? 0.5f * MathF.Pow(2f, 20f * t - 10f) : 1f - 0.5f * MathF.Pow(2f, 10f - 20f * t);
-                case Ease.InCirc:
-                    return 1f - MathF.Sqrt(1f - t * t);
-                case Ease.OutCirc:
-                    return MathF.Sqrt(1f - (t - 1f) * (t - 1f));
-                case Ease.InOutCirc:
-                    return t < 0.5f
-                        ? 0.5f * (1f - MathF.Sqrt(1f - 4f * t * t))
-                        : 0.5f * (MathF.Sqrt(1f - (2f * t - 2f) * (2f * t - 2f)) + 1f);
-                case Ease.InBack:
-                    return t * t * ((back + 1f) * t - back);
-                case Ease.OutBack:
-                    t -= 1f;
-                    return t * t * ((back + 1f) * t + back) + 1f;
-                case Ease.InOutBack:
-                    const float s = back * 1.525f;
-                    t *= 2f;
-                    if (t < 1f)
-                        return 0.5f * (t * t * ((s + 1f) * t - s));
-                    t -= 2f;
-                    return 0.5f * (t * t * ((s + 1f) * t + s) + 2f);
-                default:
-                    return 1f - (1f - t) * (1f - t);
-            }
+            return 1f - MathF.Pow(1f - t, 2);
         }
     }
 
     public abstract class Tweener : Tween
     {
-        internal abstract void SetFrom(bool hasValue, float value);
+        internal abstract void SetFrom(float value);
     }
 
     internal sealed class TweenerCore<T> : Tweener
@@ -237,7 +88,7 @@ namespace DG.Tweening
         private readonly Func<T, T, float, T> _lerp;
         private readonly Func<float, T> _fromScalar;
         private T _start;
-        private T _end;
+        private readonly T _end;
         private bool _fromSet;
 
         internal TweenerCore(object target, Func<T> getter, Action<T> setter, T endValue, float duration,
@@ -266,20 +117,10 @@ namespace DG.Tweening
                 _setter(_lerp(_start, _end, Evaluate(EaseType, position)));
         }
 
-        // From(): from the end value to the current one. From(v): from v to the end value.
-        // Either way the target jumps to the start at once.
-        internal override void SetFrom(bool hasValue, float value)
+        // From(v): from v to the end value; the target jumps to the start at once.
+        internal override void SetFrom(float value)
         {
-            if (hasValue)
-            {
-                _start = _fromScalar(value);
-            }
-            else
-            {
-                _start = _end;
-                _end = _getter();
-            }
-
+            _start = _fromScalar(value);
             _fromSet = true;
             _setter(_start);
         }
@@ -288,13 +129,10 @@ namespace DG.Tweening
     public sealed class Sequence : Tween
     {
         private readonly List<Tween> _children = new List<Tween>();
-        private readonly List<(float At, TweenCallback Call)> _callbacks = new List<(float, TweenCallback)>();
         private float _lastInsert;
-        private float _previousTime = -1f;
 
         internal Sequence()
         {
-            EaseType = Ease.Linear;
             TweenManager.Roots.Add(this);
         }
 
@@ -302,7 +140,7 @@ namespace DG.Tweening
 
         public Sequence Join(Tween t) => Insert(_lastInsert, t);
 
-        public Sequence Insert(float atPosition, Tween t)
+        private Sequence Insert(float atPosition, Tween t)
         {
             if (t == null || t.Parent != null)
                 return this;
@@ -312,60 +150,22 @@ namespace DG.Tweening
             t.StartTime = atPosition;
             _children.Add(t);
             _lastInsert = atPosition;
-            Duration = Mathf.Max(Duration, atPosition + t.FullDuration);
+            Duration = Mathf.Max(Duration, atPosition + t.Duration);
             return this;
         }
 
-        public Sequence AppendInterval(float interval)
-        {
-            _lastInsert = Duration;
-            Duration += interval;
-            return this;
-        }
-
-        public Sequence AppendCallback(TweenCallback callback) => InsertCallback(Duration, callback);
-
-        public Sequence InsertCallback(float atPosition, TweenCallback callback)
-        {
-            _callbacks.Add((atPosition, callback));
-            _lastInsert = atPosition;
-            Duration = Mathf.Max(Duration, atPosition);
-            return this;
-        }
-
-        internal override void Startup()
-        {
-        }
-
-        // Children move to the sequence time; callbacks fire once when the time passes them.
+        // Children move to the sequence time (a sequence's ease is linear).
         internal override void Apply(float position)
         {
-            float time = Evaluate(EaseType, position) * Duration;
+            float time = position * Duration;
 
-            if (time < _previousTime)
-                _previousTime = -1f;
-
-            foreach (Tween child in _children.ToArray())
+            foreach (Tween child in _children)
             {
                 float local = time - child.StartTime;
 
-                if (!child.IsDead && !(child.Completed && local >= child.FullDuration))
+                if (!child.IsDead && !(child.Completed && local >= child.Duration))
                     child.Goto(local);
             }
-
-            foreach ((float at, TweenCallback call) in _callbacks.ToArray())
-                if (at > _previousTime && at <= time)
-                    call?.Invoke();
-
-            _previousTime = time;
-        }
-
-        internal override void Deactivate()
-        {
-            base.Deactivate();
-
-            foreach (Tween child in _children)
-                child.Deactivate();
         }
     }
 
@@ -389,18 +189,15 @@ namespace DG.Tweening
 
                 if (tween.IsDead)
                 {
-                    tween.DoKill(false);
+                    tween.DoKill();
                     continue;
                 }
-
-                if (!tween.Playing)
-                    continue;
 
                 tween.Elapsed += tween.Unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
                 tween.Goto(tween.Elapsed);
 
-                if (tween.Completed && tween.AutoKill)
-                    tween.DoKill(false);
+                if (tween.Completed)
+                    tween.DoKill();
             }
 
             Roots.RemoveAll(tween => !tween.Active || tween.Parent != null);
@@ -409,7 +206,7 @@ namespace DG.Tweening
         private static void Reset()
         {
             foreach (Tween tween in Roots)
-                tween.Deactivate();
+                tween.Active = false;
 
             Roots.Clear();
         }

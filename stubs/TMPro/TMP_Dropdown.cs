@@ -1,5 +1,5 @@
 // Stand-in for TMPro.TMP_Dropdown: options, value and caption, no popup list.
-// Serialized fields: _captionText, _options [{_text, _image}], _value, _onValueChanged.
+// Serialized fields: _captionText, _options [{_text}], _value, _onValueChanged.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,16 +14,10 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] private string _text;
-            [SerializeField] private Sprite _image;
-
-            public OptionData()
-            {
-            }
 
             public OptionData(string text) => _text = text;
 
-            public string text { get => _text; set => _text = value; }
-            public Sprite image { get => _image; set => _image = value; }
+            public string text => _text;
         }
 
         [Serializable]
@@ -36,24 +30,19 @@ namespace TMPro
         [SerializeField] private int _value;
         [SerializeField] private DropdownEvent _onValueChanged = new DropdownEvent();
 
-        public TMP_Text captionText { get => _captionText; set { _captionText = value; RefreshShownValue(); } }
-        public List<OptionData> options { get => _options ??= new List<OptionData>(); set { _options = value; RefreshShownValue(); } }
-        public DropdownEvent onValueChanged { get => _onValueChanged ??= new DropdownEvent(); set => _onValueChanged = value; }
-        public int value { get => _value; set => Set(value, true); }
-
-        public void SetValueWithoutNotify(int input) => Set(input, false);
+        public TMP_Text captionText => _captionText;
+        public List<OptionData> options => _options ??= new List<OptionData>();
+        public DropdownEvent onValueChanged => _onValueChanged ??= new DropdownEvent();
+        public int value => _value;
 
         // Ignored when unchanged or without options; clamps to the options, then shows the caption.
-        private void Set(int input, bool sendCallback)
+        public void SetValueWithoutNotify(int input)
         {
             if (input == _value || options.Count == 0)
                 return;
 
             _value = Mathf.Clamp(input, 0, options.Count - 1);
             RefreshShownValue();
-
-            if (sendCallback)
-                onValueChanged.Invoke(_value);
         }
 
         public void RefreshShownValue()

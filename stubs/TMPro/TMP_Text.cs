@@ -1,5 +1,5 @@
 // Stand-in for TextMeshPro (TMPro) text: TMP_Text, TextMeshProUGUI, font asset, settings. No drawing.
-// Serialized fields: TMP_Text _text, _font, _fontSize, _alignment, _richText, _maxVisibleCharacters.
+// Serialized fields: TMP_Text _text, _font, _fontSize, _alignment, _maxVisibleCharacters.
 using System;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -10,20 +10,8 @@ namespace TMPro
     public enum TextAlignmentOptions
     {
         TopLeft = 257,
-        Top = 258,
-        TopRight = 260,
-        Left = 513,
         Center = 514,
-        Right = 516,
-        BottomLeft = 1025,
-        Bottom = 1026,
-        BottomRight = 1028,
-        BaselineLeft = 2049,
-        Baseline = 2050,
-        BaselineRight = 2052,
-        MidlineLeft = 4097,
-        Midline = 4098,
-        MidlineRight = 4100
+        MidlineLeft = 4097
     }
 
     public class TMP_FontAsset : ScriptableObject
@@ -54,7 +42,7 @@ namespace TMPro
         public int characterCount;
     }
 
-    public abstract class TMP_Text : MaskableGraphic
+    public abstract class TMP_Text : Graphic
     {
         private static readonly Regex Tag = new Regex("</?[A-Za-z#][^<>]*>");
 
@@ -62,7 +50,6 @@ namespace TMPro
         [SerializeField] private TMP_FontAsset _font;
         [SerializeField] private float _fontSize = 36f;
         [SerializeField] private TextAlignmentOptions _alignment = TextAlignmentOptions.TopLeft;
-        [SerializeField] private bool _richText = true;
         [SerializeField] private int _maxVisibleCharacters = 99999;
         [NonSerialized] private TMP_TextInfo _textInfo;
 
@@ -70,7 +57,6 @@ namespace TMPro
         public TMP_FontAsset font { get => _font; set => _font = value; }
         public float fontSize { get => _fontSize; set => _fontSize = value; }
         public TextAlignmentOptions alignment { get => _alignment; set => _alignment = value; }
-        public bool richText { get => _richText; set => _richText = value; }
         public int maxVisibleCharacters { get => _maxVisibleCharacters; set => _maxVisibleCharacters = value; }
 
         public float alpha
@@ -87,8 +73,8 @@ namespace TMPro
         // Updated by ForceMeshUpdate, as TMP does when it regenerates the mesh.
         public TMP_TextInfo textInfo => _textInfo ??= new TMP_TextInfo();
 
-        // The text as shown: without rich-text tags when richText is on.
-        private string ParsedText => _richText ? Tag.Replace(_text ?? "", "") : _text ?? "";
+        // The text as shown: without rich-text tags.
+        private string ParsedText => Tag.Replace(_text ?? "", "");
 
         public void ForceMeshUpdate() => textInfo.characterCount = ParsedText.Length;
 

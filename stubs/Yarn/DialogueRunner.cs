@@ -15,8 +15,6 @@ namespace Yarn.Unity
 
         public string CharacterName { get; set; }
 
-        public MarkupParseResult Text { get; set; }
-
         public MarkupParseResult TextWithoutCharacterName { get; set; }
 
         // The line's tags without '#' (the "line:" id tag excluded).
@@ -27,11 +25,9 @@ namespace Yarn.Unity
     {
         public int DialogueOptionID { get; set; }
 
-        public string TextID => Line.TextID;
-
         public LocalizedLine Line { get; set; }
 
-        public bool IsAvailable { get; set; } = true;
+        public bool IsAvailable { get; } = true;
     }
 
     // Next content is requested when an option is chosen or the runner stops; it implies hurry-up.
@@ -96,14 +92,14 @@ namespace Yarn.Unity
             {
                 throw new InvalidOperationException($"Can't start dialogue '{nodeName}': a dialogue is already running.");
             }
-            if (yarnProject == null || nodeName == null || !yarnProject.Program.Nodes.ContainsKey(nodeName))
+            if (yarnProject == null || nodeName == null || !yarnProject.Program.Nodes.TryGetValue(nodeName, out List<Program.Step> steps))
             {
                 throw new ArgumentException($"No node named '{nodeName}' in the Yarn project.", nameof(nodeName));
             }
             var started = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
             IsDialogueRunning = true;
             _stop = new CancellationTokenSource();
-            _dialogue = RunAsync(nodeName, _stop.Token, started);
+            _dialogue = RunAsync(steps, _stop.Token, started);
             return new YarnTask(started.Task);
         }
 
@@ -129,22 +125,13 @@ namespace Yarn.Unity
 
         private IEnumerable<DialoguePresenterBase> Presenters => dialoguePresenters.Where(p => p != null);
 
-        private async Task RunAsync(string nodeName, CancellationToken stop, TaskCompletionSource started)
+        private async Task RunAsync(List<Program.Step> steps, CancellationToken stop, TaskCompletionSource started)
         {
             try
             {
                 await Task.WhenAll(Presenters.Select(p => p.OnDialogueStartedAsync().AsTask()));
                 started.TrySetResult();
-                string node = nodeName;
-                while (node != null && !stop.IsCancellationRequested)
-                {
-                    if (!yarnProject.Program.Nodes.TryGetValue(node, out List<Program.Step> steps))
-                    {
-                        throw new InvalidOperationException($"Yarn jump to a missing node '{node}'.");
-                    }
-                    Program.Step end = await RunStepsAsync(steps, stop);
-                    node = end?.Kind == Program.StepKind.Jump ? end.Target : null;
-                }
+                await RunStepsAsync(steps, stop);
             }
             catch (Exception) when (stop.IsCancellationRequested)
             {
@@ -164,42 +151,32 @@ namespace Yarn.Unity
             }
         }
 
-        // Returns the jump or stop step that ended the block, or null when it ran to its end.
-        private async Task<Program.Step> RunStepsAsync(List<Program.Step> steps, CancellationToken stop)
+        // Returns false when the dialogue was stopped or no option was chosen.
+        private async Task<bool> RunStepsAsync(List<Program.Step> steps, CancellationToken stop)
         {
             foreach (Program.Step step in steps)
             {
                 if (stop.IsCancellationRequested)
                 {
-                    return new Program.Step { Kind = Program.StepKind.Stop };
+                    return false;
                 }
-                switch (step.Kind)
+                if (step.Options == null)
                 {
-                    case Program.StepKind.Line:
-                        LocalizedLine line = ToLine(step);
-                        await RunContentAsync(stop, token => Presenters.Select(p => p.RunLineAsync(line, token).AsTask()));
-                        break;
-                    case Program.StepKind.Options:
-                        DialogueOption[] options = step.Options
-                            .Select((o, i) => new DialogueOption { DialogueOptionID = i, Line = ToLine(o) }).ToArray();
-                        DialogueOption chosen = null;
-                        await RunContentAsync(stop, token => Presenters.Select(p => (Task)p.RunOptionsAsync(options, token).AsTask()),
-                            option => chosen = option);
-                        if (chosen == null)
-                        {
-                            return new Program.Step { Kind = Program.StepKind.Stop };
-                        }
-                        Program.Step end = await RunStepsAsync(step.Options[chosen.DialogueOptionID].Body, stop);
-                        if (end != null)
-                        {
-                            return end;
-                        }
-                        break;
-                    default:
-                        return step;
+                    LocalizedLine line = ToLine(step);
+                    await RunContentAsync(stop, token => Presenters.Select(p => p.RunLineAsync(line, token).AsTask()));
+                    continue;
+                }
+                DialogueOption[] options = step.Options
+                    .Select((o, i) => new DialogueOption { DialogueOptionID = i, Line = ToLine(o) }).ToArray();
+                DialogueOption chosen = null;
+                await RunContentAsync(stop, token => Presenters.Select(p => (Task)p.RunOptionsAsync(options, token).AsTask()),
+                    option => chosen = option);
+                if (chosen == null || !await RunStepsAsync(step.Options[chosen.DialogueOptionID].Body, stop))
+                {
+                    return false;
                 }
             }
-            return null;
+            return true;
         }
 
         // Runs one line or option set on every presenter and waits for all of them. The first option
@@ -239,7 +216,6 @@ namespace Yarn.Unity
             {
                 TextID = step.Id,
                 CharacterName = step.Speaker,
-                Text = new MarkupParseResult(step.Text),
                 TextWithoutCharacterName = new MarkupParseResult(withoutName),
                 Metadata = step.Tags
             };

@@ -19,28 +19,18 @@ namespace Yarn.Markup
 
 namespace Yarn
 {
-    // A parsed script. Nodes: "title: Name" headers, "---", body, "===". Body lines:
-    // "Speaker: text #tag1 #tag2" (speaker optional, "#line:id" gives the line id), option groups of
-    // "-> text #tags" with their lines indented below, "<<jump Node>>", "<<stop>>" (other commands
-    // are skipped), "//" comments.
+    // A parsed script. Nodes: "title: Name" headers (other lines before "---" are skipped), "---", body,
+    // "===". Body lines: "Speaker: text #tag1 #tag2" (speaker optional), option groups of "-> text #tags"
+    // with their lines indented below (by spaces).
     internal sealed class Program
     {
-        internal enum StepKind
-        {
-            Line,
-            Options,
-            Jump,
-            Stop
-        }
-
+        // A line, or an option group (Options set) whose options are lines with a Body.
         internal sealed class Step
         {
-            public StepKind Kind;
             public string Id;
             public string Speaker;
             public string Text;
             public string[] Tags;
-            public string Target;
             public List<Step> Options;
             public List<Step> Body;
         }
@@ -88,8 +78,8 @@ namespace Yarn
             while (i < lines.Length)
             {
                 string text = lines[i].Trim();
-                int level = lines[i].TakeWhile(char.IsWhiteSpace).Sum(c => c == '\t' ? 4 : 1);
-                if (text.Length == 0 || text.StartsWith("//", StringComparison.Ordinal))
+                int level = lines[i].TakeWhile(char.IsWhiteSpace).Count();
+                if (text.Length == 0)
                 {
                     i++;
                     continue;
@@ -103,7 +93,7 @@ namespace Yarn
                 {
                     if (group == null)
                     {
-                        group = new Step { Kind = StepKind.Options, Options = new List<Step>() };
+                        group = new Step { Options = new List<Step>() };
                         steps.Add(group);
                     }
                     Step option = ParseLine(node, text.Substring(2), i);
@@ -112,19 +102,6 @@ namespace Yarn
                     continue;
                 }
                 group = null;
-                if (text.StartsWith("<<", StringComparison.Ordinal) && text.EndsWith(">>", StringComparison.Ordinal))
-                {
-                    string[] words = text[2..^2].Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                    if (words.Length == 2 && words[0] == "jump")
-                    {
-                        steps.Add(new Step { Kind = StepKind.Jump, Target = words[1] });
-                    }
-                    else if (words.Length == 1 && words[0] == "stop")
-                    {
-                        steps.Add(new Step { Kind = StepKind.Stop });
-                    }
-                    continue;
-                }
                 steps.Add(ParseLine(node, text, i));
             }
             return steps;
@@ -141,11 +118,10 @@ namespace Yarn
             int colon = body.IndexOf(':');
             return new Step
             {
-                Kind = StepKind.Line,
-                Id = tags.FirstOrDefault(t => t.StartsWith("line:", StringComparison.Ordinal)) ?? $"line:{node}-{lineNumber}",
+                Id = $"line:{node}-{lineNumber}",
                 Speaker = colon > 0 ? body[..colon].Trim() : null,
                 Text = body,
-                Tags = tags.Where(t => !t.StartsWith("line:", StringComparison.Ordinal)).ToArray()
+                Tags = tags
             };
         }
     }

@@ -1,7 +1,5 @@
 // Stand-in for Yarn.Unity.YarnTask (Yarn Spinner): an awaitable wrapping Task, with async method builders.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
@@ -18,17 +16,11 @@ namespace Yarn.Unity
 
         public static YarnTask CompletedTask => default;
 
-        public bool IsCompleted => AsTask().IsCompleted;
-
         public Task AsTask() => _task ?? Task.CompletedTask;
 
         public TaskAwaiter GetAwaiter() => AsTask().GetAwaiter();
 
         public static YarnTask<T> FromResult<T>(T value) => new(Task.FromResult(value));
-
-        public static YarnTask WhenAll(IEnumerable<YarnTask> tasks) => new(Task.WhenAll(tasks.Select(t => t.AsTask())));
-
-        public static implicit operator YarnTask(Task task) => new(task);
     }
 
     [AsyncMethodBuilder(typeof(YarnTaskMethodBuilder<>))]
@@ -38,15 +30,7 @@ namespace Yarn.Unity
 
         public YarnTask(Task<T> task) => _task = task;
 
-        public bool IsCompleted => AsTask().IsCompleted;
-
         public Task<T> AsTask() => _task ?? Task.FromResult<T>(default);
-
-        public TaskAwaiter<T> GetAwaiter() => AsTask().GetAwaiter();
-
-        public static implicit operator YarnTask<T>(Task<T> task) => new(task);
-
-        public static implicit operator YarnTask(YarnTask<T> task) => new(task.AsTask());
     }
 
     public struct YarnTaskMethodBuilder

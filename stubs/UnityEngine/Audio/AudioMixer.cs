@@ -35,7 +35,5 @@ namespace UnityEngine.Audio
     public class AudioMixerGroup : Object
     {
         [SerializeField] private AudioMixer _audioMixer;
-
-        public AudioMixer audioMixer => _audioMixer;
     }
 }

@@ -48,8 +48,6 @@ namespace UnityEngine
             _oneShotsEnd = System.Math.Max(_oneShotsEnd, AudioSettings.dspTime + Duration(clip));
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => PlayClipAtPoint(clip, position, 1f);
-
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
             var gameObject = new GameObject("One shot audio");

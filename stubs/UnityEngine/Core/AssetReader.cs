@@ -66,10 +66,6 @@ namespace UnityEngine
             {
                 go._activeSelf = active.GetBoolean();
             }
-            if (element.TryGetProperty("layer", out JsonElement layer))
-            {
-                go.layer = layer.GetInt32();
-            }
             if (parent != null)
             {
                 go._transform.AttachTo(parent);
@@ -87,10 +83,6 @@ namespace UnityEngine
                         continue;
                     }
                     claimed.Add(component);
-                    if (entry.TryGetProperty("enabled", out JsonElement enabled) && component is Behaviour behaviour)
-                    {
-                        behaviour.enabled = enabled.GetBoolean();
-                    }
                     if (entry.TryGetProperty("fields", out JsonElement fields))
                     {
                         pending.Add((component, fields));
@@ -120,10 +112,6 @@ namespace UnityEngine
 
         internal static object ReadValue(JsonElement e, Type type, GameObject context)
         {
-            if (e.ValueKind == JsonValueKind.Null)
-            {
-                return type.IsValueType ? Activator.CreateInstance(type) : null;
-            }
             if (e.ValueKind == JsonValueKind.Object && (typeof(Object).IsAssignableFrom(type) || type.IsInterface))
             {
                 if (e.TryGetProperty("ref", out JsonElement reference))
@@ -149,11 +137,8 @@ namespace UnityEngine
                 float F(int i) => i < e.GetArrayLength() ? e[i].GetSingle() : 0f;
                 if (type == typeof(Vector2)) return new Vector2(F(0), F(1));
                 if (type == typeof(Vector3)) return new Vector3(F(0), F(1), F(2));
-                if (type == typeof(Vector4)) return new Vector4(F(0), F(1), F(2), F(3));
-                if (type == typeof(Vector2Int)) return new Vector2Int((int)F(0), (int)F(1));
                 if (type == typeof(Quaternion)) return e.GetArrayLength() == 4 ? new Quaternion(F(0), F(1), F(2), F(3)) : Quaternion.Euler(F(0), F(1), F(2));
                 if (type == typeof(Color)) return new Color(F(0), F(1), F(2), e.GetArrayLength() > 3 ? F(3) : 1f);
-                if (type == typeof(Color32)) return new Color32((byte)F(0), (byte)F(1), (byte)F(2), e.GetArrayLength() > 3 ? (byte)F(3) : (byte)255);
                 if (type.IsArray)
                 {
                     Type elementType = type.GetElementType();
@@ -189,10 +174,6 @@ namespace UnityEngine
             if (e.ValueKind == JsonValueKind.Number)
             {
                 return SerializedFields.Convert(e.GetDouble(), type, context);
-            }
-            if (e.ValueKind is JsonValueKind.True or JsonValueKind.False)
-            {
-                return SerializedFields.Convert(e.GetBoolean(), type, context);
             }
             throw new FormatException($"Can't read a {type.Name} from {e.GetRawText()}.");
         }

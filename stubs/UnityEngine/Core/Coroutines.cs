@@ -5,17 +5,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour _owner;
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-        internal object _wait;
         internal int _frame;
-        internal double _resumeAt;
         internal bool _done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -27,7 +21,6 @@ namespace UnityEngine
         // Runs the routine to its next yield; nested enumerators run at once, as in Unity.
         internal void Advance()
         {
-            _wait = null;
             while (!_done)
             {
                 IEnumerator top = _stack.Peek();
@@ -52,36 +45,15 @@ namespace UnityEngine
                     _done = _stack.Count == 0;
                     continue;
                 }
-                object current = top.Current;
-                if (current is IEnumerator nested)
+                if (top.Current is IEnumerator nested)
                 {
                     _stack.Push(nested);
                     continue;
                 }
-                if (current is WaitForSeconds seconds)
-                {
-                    _resumeAt = Time._time + seconds._seconds;
-                }
-                _wait = current;
                 _frame = Time.frameCount;
                 return;
             }
         }
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float _seconds;
-
-        public WaitForSeconds(float seconds) => _seconds = seconds;
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
     }
 
     // A nested enumerator that keeps the coroutine waiting while keepWaiting is true.
@@ -92,32 +64,6 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public virtual void Reset()
         {
-        }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private double _until = -1;
-
-        public WaitForSecondsRealtime(float time) => waitTime = time;
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (_until < 0)
-                {
-                    _until = Time._unscaledTime + waitTime;
-                }
-                if (Time._unscaledTime < _until)
-                {
-                    return true;
-                }
-                _until = -1;
-                return false;
-            }
         }
     }
 

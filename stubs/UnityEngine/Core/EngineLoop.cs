@@ -55,7 +55,6 @@ namespace UnityEngine
                     {
                         Debug.LogException(e);
                     }
-                    ResumeCoroutines(co => co._wait is WaitForFixedUpdate);
                 }
                 finally
                 {
@@ -64,12 +63,11 @@ namespace UnityEngine
             }
             RunStarts();
             RunPhase("Update");
-            ResumeCoroutines(IsReady);
+            ResumeCoroutines();
             RunContinuations();
             Raise(PostUpdate);
             RunPhase("LateUpdate");
             RunPhase("OnGUI");
-            ResumeCoroutines(co => co._wait is WaitForEndOfFrame);
             FlushDestroys();
         }
 
@@ -451,22 +449,13 @@ namespace UnityEngine
             }
         }
 
-        private static bool IsReady(Coroutine co) => co._wait switch
-        {
-            WaitForSeconds => Time._time >= co._resumeAt,
-            WaitForEndOfFrame or WaitForFixedUpdate => false,
-            Coroutine other => other._done,
-            AsyncOperation operation => operation.isDone,
-            _ => true,
-        };
-
-        private static void ResumeCoroutines(Func<Coroutine, bool> ready)
+        // Yielded values other than nested enumerators wait one frame.
+        private static void ResumeCoroutines()
         {
             _coroutines.RemoveAll(co => co._done);
             foreach (Coroutine co in _coroutines.ToArray())
             {
-                bool sameFrameOk = co._wait is WaitForEndOfFrame or WaitForFixedUpdate;
-                if (!co._done && (sameFrameOk || co._frame < Time.frameCount) && ready(co))
+                if (!co._done && co._frame < Time.frameCount)
                 {
                     co.Advance();
                 }

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Object (engine): identity, "destroyed equals null", Instantiate, Destroy, find.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -23,8 +22,6 @@ namespace UnityEngine
 
         internal virtual string GetName() => _name;
         internal virtual void SetName(string value) => _name = value ?? "";
-
-        public int GetInstanceID() => _instanceId;
 
         public override string ToString() => $"{name} ({GetType().FullName})";
         public override int GetHashCode() => _instanceId;
@@ -56,9 +53,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             ObjectCloner.Clone(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            ObjectCloner.Clone(original, parent, true, position, rotation);
 
         // Deferred to the end of the frame (or t seconds of scaled time later).
         public static void Destroy(Object obj, float t = 0f) => EngineLoop.ScheduleDestroy(obj, t);
@@ -101,6 +95,5 @@ namespace UnityEngine
     public enum FindObjectsSortMode
     {
         None = 0,
-        InstanceID = 1,
     }
 }

@@ -34,19 +34,5 @@ namespace UnityEngine
                 anchoredPosition += Vector2.Scale(change, pivot);
             }
         }
-
-        // Size from the parent's rect and the anchors, plus sizeDelta; origin at the pivot.
-        public Rect rect
-        {
-            get
-            {
-                Vector2 size = sizeDelta;
-                if (parent is RectTransform parentRect)
-                {
-                    size += Vector2.Scale(parentRect.rect.size, anchorMax - anchorMin);
-                }
-                return new Rect(-Vector2.Scale(size, pivot), size);
-            }
-        }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
-        public static Object Load(string path) => Load(path, typeof(Object));
-
         // A prefab asked for as a component type gives that component of its root.
         public static Object Load(string path, Type systemTypeInstance)
         {

@@ -7,37 +7,25 @@ namespace UnityEngine.SceneManagement
 {
     internal sealed class SceneData
     {
-        private static int _nextHandle;
         internal readonly string name;
-        internal readonly int handle = ++_nextHandle;
         internal readonly List<GameObject> roots = new List<GameObject>();
-        internal bool isLoaded = true;
 
         internal SceneData(string sceneName) => name = sceneName;
     }
 
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal readonly SceneData _data;
 
         internal Scene(SceneData data) => _data = data;
 
         public string name => _data?.name;
-        public bool isLoaded => _data != null && _data.isLoaded;
-        public bool IsValid() => _data != null;
         public GameObject[] GetRootGameObjects() => _data?.roots.Where(go => go != null).ToArray() ?? Array.Empty<GameObject>();
-
-        public bool Equals(Scene other) => _data == other._data;
-        public override bool Equals(object other) => other is Scene s && Equals(s);
-        public override int GetHashCode() => _data?.handle ?? 0;
-        public static bool operator ==(Scene a, Scene b) => a._data == b._data;
-        public static bool operator !=(Scene a, Scene b) => a._data != b._data;
     }
 
     public enum LoadSceneMode
     {
         Single = 0,
-        Additive = 1,
     }
 
     public static class SceneManager
@@ -52,11 +40,7 @@ namespace UnityEngine.SceneManagement
         // Registers a scene: build creates its objects. Awake/OnEnable of what it creates run after it returns.
         public static void Define(string sceneName, Action build) => _definitions[sceneName] = build;
 
-        public static bool IsDefined(string sceneName) => _definitions.ContainsKey(sceneName);
-
-        public static Scene GetActiveScene() => new Scene(ActiveScene());
-
-        // The load happens at the start of the next frame; Single mode first destroys the other scenes' objects.
+        // The load happens at the start of the next frame; it first destroys the other scenes' objects (Single mode).
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             if (!_definitions.TryGetValue(sceneName, out Action build))
@@ -65,7 +49,7 @@ namespace UnityEngine.SceneManagement
                 return null;
             }
             var operation = new AsyncOperation();
-            _pending.Add((operation, () => Load(sceneName, build, mode)));
+            _pending.Add((operation, () => Load(sceneName, build)));
             return operation;
         }
 
@@ -82,18 +66,12 @@ namespace UnityEngine.SceneManagement
             return operation;
         }
 
-        private static void Load(string sceneName, Action build, LoadSceneMode mode)
+        private static void Load(string sceneName, Action build)
         {
-            if (mode == LoadSceneMode.Single)
-            {
-                _loaded.ToList().ForEach(Unload);
-            }
+            _loaded.ToList().ForEach(Unload);
             var scene = new SceneData(sceneName);
             _loaded.Add(scene);
-            if (mode == LoadSceneMode.Single || _active == null)
-            {
-                _active = scene;
-            }
+            _active = scene;
             SceneData previous = _building;
             _building = scene;
             EngineLoop.BeginDefer();
@@ -118,7 +96,6 @@ namespace UnityEngine.SceneManagement
             {
                 EngineLoop.DestroyNow(root);
             }
-            scene.isLoaded = false;
             _loaded.Remove(scene);
             if (_active == scene)
             {
@@ -133,7 +110,7 @@ namespace UnityEngine.SceneManagement
             foreach ((AsyncOperation operation, Action run) in batch)
             {
                 run();
-                operation.Complete();
+                operation.isDone = true;
             }
         }
 
@@ -192,43 +169,8 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine
 {
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
-        private Action<AsyncOperation> _completed;
-
-        public bool isDone { get; private set; }
-        public float progress => isDone ? 1f : 0f;
-
-        // Raised when done; a handler added afterwards runs at once, as in Unity.
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    _completed += value;
-                }
-            }
-            remove => _completed -= value;
-        }
-
-        internal void Complete()
-        {
-            isDone = true;
-            Action<AsyncOperation> handlers = _completed;
-            _completed = null;
-            try
-            {
-                handlers?.Invoke(this);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
-        }
+        public bool isDone { get; internal set; }
     }
 }

@@ -16,9 +16,7 @@ namespace UnityEngine
         public static float deltaTime => _inFixedStep ? EngineLoop.FixedStep : _deltaTime;
         public static float unscaledTime => (float)_unscaledTime;
         public static float unscaledDeltaTime => _unscaledDeltaTime;
-        public static float fixedTime => (float)_fixedTime;
         public static float fixedDeltaTime => EngineLoop.FixedStep;
-        public static float realtimeSinceStartup => (float)_unscaledTime;
         public static int frameCount { get; private set; }
 
         public static float timeScale

@@ -5,14 +5,9 @@ namespace UnityEngine.InputSystem
 {
     public abstract class InputControl
     {
-        internal InputControl(string name, InputDevice device)
-        {
-            this.name = name;
-            this.device = device;
-        }
+        internal InputControl(string name) => this.name = name;
 
         public string name { get; }
-        public InputDevice device { get; }
 
         internal virtual bool IsVector => false;
 
@@ -21,31 +16,20 @@ namespace UnityEngine.InputSystem
 
         internal virtual InputControl Child(string childName) => null;
     }
-
-    public abstract class InputControl<TValue> : InputControl where TValue : struct
-    {
-        internal InputControl(string name, InputDevice device) : base(name, device)
-        {
-        }
-
-        public abstract TValue ReadValue();
-    }
 }
 
 namespace UnityEngine.InputSystem.Controls
 {
-    public class AxisControl : InputControl<float>
+    public class AxisControl : InputControl
     {
         private readonly Func<float> _read;
 
-        internal AxisControl(string name, InputDevice device, Func<float> read) : base(name, device)
+        internal AxisControl(string name, Func<float> read) : base(name)
         {
             _read = read;
         }
 
-        public override float ReadValue() => _read();
-
-        internal override Vector2 ReadVector() => new Vector2(ReadValue(), 0f);
+        internal override Vector2 ReadVector() => new Vector2(_read(), 0f);
     }
 
     // The state set between frames takes effect at the next input update.
@@ -53,17 +37,15 @@ namespace UnityEngine.InputSystem.Controls
     {
         private bool _down;
         private bool _wentDown;
-        private bool _wentUp;
 
-        internal ButtonControl(string name, InputDevice device) : base(name, device, null)
+        internal ButtonControl(string name) : base(name, null)
         {
         }
 
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame { get; private set; }
-        public bool wasReleasedThisFrame { get; private set; }
 
-        public override float ReadValue() => isPressed ? 1f : 0f;
+        internal override Vector2 ReadVector() => new Vector2(isPressed ? 1f : 0f, 0f);
 
         internal void Set(bool down)
         {
@@ -73,58 +55,44 @@ namespace UnityEngine.InputSystem.Controls
             }
 
             _down = down;
-
-            if (down)
-            {
-                _wentDown = true;
-            }
-            else
-            {
-                _wentUp = true;
-            }
+            _wentDown |= down;
         }
 
         internal void Update()
         {
             isPressed = _down;
             wasPressedThisFrame = _wentDown;
-            wasReleasedThisFrame = _wentUp;
-            _wentDown = _wentUp = false;
+            _wentDown = false;
         }
 
         internal void Clear()
         {
-            _down = _wentDown = _wentUp = false;
-            isPressed = wasPressedThisFrame = wasReleasedThisFrame = false;
+            _down = _wentDown = false;
+            isPressed = wasPressedThisFrame = false;
         }
     }
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(string name, InputDevice device, Key key) : base(name, device)
+        internal KeyControl(string name) : base(name)
         {
-            keyCode = key;
         }
-
-        public Key keyCode { get; }
     }
 
-    public class Vector2Control : InputControl<Vector2>
+    public class Vector2Control : InputControl
     {
         internal Vector2 _value;
 
-        internal Vector2Control(string name, InputDevice device) : base(name, device)
+        internal Vector2Control(string name) : base(name)
         {
-            x = new AxisControl("x", device, () => _value.x);
-            y = new AxisControl("y", device, () => _value.y);
+            x = new AxisControl("x", () => _value.x);
+            y = new AxisControl("y", () => _value.y);
         }
 
         public AxisControl x { get; }
         public AxisControl y { get; }
 
         internal override bool IsVector => true;
-
-        public override Vector2 ReadValue() => _value;
 
         internal override Vector2 ReadVector() => _value;
 

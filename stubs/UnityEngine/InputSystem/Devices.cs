@@ -6,8 +6,6 @@ namespace UnityEngine.InputSystem
 {
     public abstract class InputDevice
     {
-        public string name { get; protected set; }
-
         internal abstract InputControl Find(string controlName);
 
         internal abstract void Update();
@@ -51,18 +49,14 @@ namespace UnityEngine.InputSystem
 
         private Keyboard()
         {
-            name = "Keyboard";
             Key[] keys = (Key[])Enum.GetValues(typeof(Key));
             _keys = new KeyControl[keys.Length];
 
             foreach (Key key in keys)
             {
-                // Unity's control names: "e", "space", "upArrow", "1" for Digit1.
+                // Unity's control names: "e", "space", "upArrow".
                 string keyName = key.ToString();
-                keyName = keyName.StartsWith("Digit", StringComparison.Ordinal)
-                    ? keyName.Substring(5)
-                    : char.ToLowerInvariant(keyName[0]) + keyName.Substring(1);
-                _keys[(int)key] = new KeyControl(keyName, this, key);
+                _keys[(int)key] = new KeyControl(char.ToLowerInvariant(keyName[0]) + keyName.Substring(1));
             }
         }
 
@@ -70,9 +64,6 @@ namespace UnityEngine.InputSystem
 
         public KeyControl this[Key key] => _keys[(int)key];
         public KeyControl eKey => this[Key.E];
-        public KeyControl escapeKey => this[Key.Escape];
-        public KeyControl spaceKey => this[Key.Space];
-        public KeyControl enterKey => this[Key.Enter];
 
         internal override InputControl Find(string controlName)
         {
@@ -112,13 +103,12 @@ namespace UnityEngine.InputSystem
 
         private Mouse()
         {
-            name = "Mouse";
-            position = new Vector2Control("position", this);
-            delta = new Vector2Control("delta", this);
-            scroll = new Vector2Control("scroll", this);
-            leftButton = new ButtonControl("leftButton", this);
-            rightButton = new ButtonControl("rightButton", this);
-            middleButton = new ButtonControl("middleButton", this);
+            position = new Vector2Control("position");
+            delta = new Vector2Control("delta");
+            scroll = new Vector2Control("scroll");
+            leftButton = new ButtonControl("leftButton");
+            rightButton = new ButtonControl("rightButton");
+            middleButton = new ButtonControl("middleButton");
         }
 
         public static Mouse current { get; } = new Mouse();
@@ -195,35 +185,12 @@ namespace UnityEngine.InputSystem
             Mouse.current._pendingPosition += delta;
         }
 
-        public static void SetMousePosition(Vector2 position) => Mouse.current._pendingPosition = position;
-
         /// <summary>Adds to the vertical scroll of the next frame.</summary>
         public static void Scroll(float y) => Mouse.current._pendingScroll += new Vector2(0f, y);
-
-        public static void ReleaseAll()
-        {
-            foreach (Key key in Enum.GetValues(typeof(Key)))
-            {
-                Keyboard.current[key].Set(false);
-            }
-
-            for (int i = 0; i < 3; i++)
-            {
-                Mouse.current.Button(i).Set(false);
-            }
-
-            Mouse.current._pendingDelta = Mouse.current._pendingScroll = Vector2.zero;
-        }
     }
 
     public enum Key
     {
-        None, Space, Enter, Tab, Backquote, Quote, Semicolon, Comma, Period, Slash, Backslash,
-        LeftBracket, RightBracket, Minus, Equals,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
-        LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape,
-        LeftArrow, RightArrow, UpArrow, DownArrow, Backspace, PageDown, PageUp, Home, End, Insert, Delete,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
+        None, Space, Enter, A, D, E, S, W, Escape, LeftArrow, RightArrow, UpArrow, DownArrow
     }
 }

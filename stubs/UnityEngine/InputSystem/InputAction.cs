@@ -41,7 +41,6 @@ namespace UnityEngine.InputSystem
             actionMap = map;
         }
 
-        public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
@@ -52,7 +51,6 @@ namespace UnityEngine.InputSystem
         public IReadOnlyList<InputBinding> bindings => _bindings;
         public bool enabled { get; private set; }
         public InputActionPhase phase { get; private set; }
-        public bool triggered { get; private set; }
 
         private bool IsVector => expectedControlType == "Vector2" || _sources.Exists(source => source.IsVector);
 
@@ -97,8 +95,6 @@ namespace UnityEngine.InputSystem
 
         public bool WasPressedThisFrame() => enabled && _pressedThisFrame;
 
-        public bool WasReleasedThisFrame() => enabled && _releasedThisFrame;
-
         /// <summary>float for buttons and axes, Vector2 for vectors; default while not actuated.</summary>
         public TValue ReadValue<TValue>() where TValue : struct
         {
@@ -135,7 +131,7 @@ namespace UnityEngine.InputSystem
                 return;
             }
 
-            _sources.Add(binding.isComposite ? Source.Composite(binding.path) : new Source { Control = InputDevice.Resolve(binding.path) });
+            _sources.Add(binding.isComposite ? new Source { Parts = new List<(string, InputControl)>() } : new Source { Control = InputDevice.Resolve(binding.path) });
         }
 
         // Silent stop for EngineLoop.Reset.
@@ -148,7 +144,7 @@ namespace UnityEngine.InputSystem
 
         internal void Update()
         {
-            _pressedThisFrame = _releasedThisFrame = triggered = false;
+            _pressedThisFrame = _releasedThisFrame = false;
 
             if (!enabled)
             {
@@ -254,7 +250,7 @@ namespace UnityEngine.InputSystem
         private void ClearState()
         {
             _value = Vector2.zero;
-            _down = _suppressed = _pressedThisFrame = _releasedThisFrame = triggered = false;
+            _down = _suppressed = _pressedThisFrame = _releasedThisFrame = false;
         }
 
         private void Fire(InputActionPhase newPhase)
@@ -266,14 +262,13 @@ namespace UnityEngine.InputSystem
             }
 
             phase = newPhase;
-            triggered |= newPhase == InputActionPhase.Performed;
-            Action<CallbackContext> callback = newPhase == InputActionPhase.Started ? started
-                : newPhase == InputActionPhase.Performed ? performed
-                : canceled;
+            Action<CallbackContext> callback = newPhase == InputActionPhase.Performed ? performed
+                : newPhase == InputActionPhase.Canceled ? canceled
+                : null;
 
             try
             {
-                callback?.Invoke(new CallbackContext(this, newPhase));
+                callback?.Invoke(default);
             }
             catch (Exception exception)
             {
@@ -289,19 +284,6 @@ namespace UnityEngine.InputSystem
 
         public struct CallbackContext
         {
-            internal CallbackContext(InputAction action, InputActionPhase phase)
-            {
-                this.action = action;
-                this.phase = phase;
-            }
-
-            public InputAction action { get; }
-            public InputActionPhase phase { get; }
-            public bool started => phase == InputActionPhase.Started;
-            public bool performed => phase == InputActionPhase.Performed;
-            public bool canceled => phase == InputActionPhase.Canceled;
-
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
         }
 
         // One non-composite binding's control, or a 2D vector composite and its parts.
@@ -309,23 +291,8 @@ namespace UnityEngine.InputSystem
         {
             public InputControl Control;
             public List<(string Name, InputControl Control)> Parts;
-            public int Mode;
 
             public bool IsVector => Parts != null || (Control != null && Control.IsVector);
-
-            // "2DVector" or "2DVector(mode=1)": mode 0 digital normalized (default), 1 digital, 2 analog.
-            public static Source Composite(string path)
-            {
-                var source = new Source { Parts = new List<(string, InputControl)>() };
-                int mode = path?.IndexOf("mode=", StringComparison.OrdinalIgnoreCase) ?? -1;
-
-                if (mode >= 0 && mode + 5 < path.Length)
-                {
-                    source.Mode = path[mode + 5] - '0';
-                }
-
-                return source;
-            }
 
             public Vector2 Read()
             {
@@ -335,7 +302,7 @@ namespace UnityEngine.InputSystem
                 }
 
                 var value = new Vector2(Part("right") - Part("left"), Part("up") - Part("down"));
-                return Mode == 0 && value != Vector2.zero ? value.normalized : value;
+                return value != Vector2.zero ? value.normalized : value;
             }
 
             private float Part(string partName)
@@ -350,7 +317,7 @@ namespace UnityEngine.InputSystem
                     }
                 }
 
-                return Mode == 2 ? value : value >= PressPoint ? 1f : 0f;
+                return value >= PressPoint ? 1f : 0f;
             }
         }
     }

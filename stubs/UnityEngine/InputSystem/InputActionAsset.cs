@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.InputSystem.InputActionAsset and InputActionMap (Input System package): maps read from .inputactions JSON.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Text.Json;
 
@@ -10,12 +9,10 @@ namespace UnityEngine.InputSystem
     /// Serialized state: "_json", the .inputactions text. The maps are built from it on first
     /// use, so a copy made by Object.Instantiate gets maps and actions of its own.
     /// </summary>
-    public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
+    public class InputActionAsset : ScriptableObject
     {
         [SerializeField] private string _json;
         [NonSerialized] private List<InputActionMap> _maps;
-
-        public IReadOnlyList<InputActionMap> actionMaps => Maps;
 
         private List<InputActionMap> Maps => _maps ??= Build(out _);
 
@@ -75,19 +72,6 @@ namespace UnityEngine.InputSystem
 
         public void Disable() => Maps.ForEach(map => map.Disable());
 
-        public IEnumerator<InputAction> GetEnumerator()
-        {
-            foreach (InputActionMap map in Maps)
-            {
-                foreach (InputAction action in map.actions)
-                {
-                    yield return action;
-                }
-            }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
         private void OnDestroy() => _maps?.ForEach(map => map.Disable());
 
         private List<InputActionMap> Build(out string assetName)
@@ -118,9 +102,6 @@ namespace UnityEngine.InputSystem
                     {
                         name = Text(bindingJson, "name"),
                         path = Text(bindingJson, "path"),
-                        interactions = Text(bindingJson, "interactions"),
-                        processors = Text(bindingJson, "processors"),
-                        groups = Text(bindingJson, "groups"),
                         action = Text(bindingJson, "action"),
                         isComposite = Flag(bindingJson, "isComposite"),
                         isPartOfComposite = Flag(bindingJson, "isPartOfComposite")
@@ -160,7 +141,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionAsset asset { get; }
-        public IReadOnlyList<InputAction> actions => _actions;
         public bool enabled => _actions.Exists(action => action.enabled);
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
@@ -179,8 +159,6 @@ namespace UnityEngine.InputSystem
 
         public void Disable() => _actions.ForEach(action => action.Disable());
 
-        public override string ToString() => name;
-
         internal void Add(InputAction action) => _actions.Add(action);
     }
 
@@ -189,14 +167,9 @@ namespace UnityEngine.InputSystem
         public string name { get; set; }
         public string path { get; set; }
         public string effectivePath => path;
-        public string interactions { get; set; }
-        public string processors { get; set; }
-        public string groups { get; set; }
         public string action { get; set; }
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
-
-        public override string ToString() => effectivePath;
     }
 
     /// <summary>Serialized state: none; a reference made by Create points at its action.</summary>

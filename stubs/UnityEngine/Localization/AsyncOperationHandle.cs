@@ -5,7 +5,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 {
     public enum AsyncOperationStatus
     {
-        None,
         Succeeded,
         Failed
     }
@@ -20,7 +19,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public TObject Result { get; }
         public AsyncOperationStatus Status { get; }
-        public bool IsDone => Status != AsyncOperationStatus.None;
 
         // The operation is done already, so a handler runs as soon as it subscribes.
         public event Action<AsyncOperationHandle<TObject>> Completed

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine.Localization
 {
-    public struct LocaleIdentifier : IEquatable<LocaleIdentifier>
+    public struct LocaleIdentifier
     {
         public LocaleIdentifier(string code)
         {
@@ -13,9 +13,6 @@ namespace UnityEngine.Localization
         public string Code { get; }
 
         public bool Equals(LocaleIdentifier other) => string.Equals(Code, other.Code, StringComparison.OrdinalIgnoreCase);
-        public override bool Equals(object obj) => obj is LocaleIdentifier other && Equals(other);
-        public override int GetHashCode() => (Code ?? "").ToLowerInvariant().GetHashCode();
-        public override string ToString() => Code;
     }
 
     // A plain class (not an Object), so EngineLoop.Reset never makes a locale "null".
@@ -27,6 +24,5 @@ namespace UnityEngine.Localization
         }
 
         public LocaleIdentifier Identifier { get; }
-        public override string ToString() => Identifier.Code;
     }
 }

@@ -24,10 +24,10 @@ namespace UnityEngine.Localization.Settings
     {
         private readonly Dictionary<(string, string), StringTable> _tables = new Dictionary<(string, string), StringTable>();
 
-        // Loads the table of the given locale (the selected one by default); Failed when the file or locale is missing.
-        public AsyncOperationHandle<StringTable> GetTableAsync(string tableReference, Locale locale = null)
+        // Loads the table of the selected locale; Failed when the file or locale is missing.
+        public AsyncOperationHandle<StringTable> GetTableAsync(string tableReference)
         {
-            StringTable table = GetTable(tableReference, locale ?? LocalizationSettings.SelectedLocale);
+            StringTable table = GetTable(tableReference, LocalizationSettings.SelectedLocale);
             return new AsyncOperationHandle<StringTable>(table,
                 table != null ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed);
         }

@@ -15,10 +15,6 @@ namespace UnityEngine.Localization
 
         [NonSerialized] private ChangeHandler _changed;
 
-        public LocalizedString()
-        {
-        }
-
         public LocalizedString(string tableReference, string entryReference)
         {
             _table = tableReference;

@@ -1,19 +1,15 @@
 // Stand-in for UnityEngine.Camera (engine): a perspective projection from the transform, field of view and screen aspect.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    // Serialized: "fieldOfView" (vertical degrees), "nearClipPlane", "farClipPlane" (plus Behaviour's state).
+    // Serialized: "fieldOfView" (vertical degrees), "nearClipPlane" (plus Behaviour's state).
     public class Camera : Behaviour
     {
         internal static readonly List<Camera> Cameras = new List<Camera>();
 
         [field: SerializeField] public float fieldOfView { get; set; } = 60f;
         [field: SerializeField] public float nearClipPlane { get; set; } = 0.3f;
-        [field: SerializeField] public float farClipPlane { get; set; } = 1000f;
-
-        [NonSerialized] private float _aspect;
 
         public Camera()
         {
@@ -30,12 +26,8 @@ namespace UnityEngine
             }
         }
 
-        // Width over height: the screen's unless set.
-        public float aspect
-        {
-            get => _aspect > 0f ? _aspect : Screen.height > 0 ? (float)Screen.width / Screen.height : 16f / 9f;
-            set => _aspect = value;
-        }
+        // Width over height of the screen.
+        public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 16f / 9f;
 
         // From the near plane through the viewport point (0..1 across, 0..1 up).
         public Ray ViewportPointToRay(Vector3 position)

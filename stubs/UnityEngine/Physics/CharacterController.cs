@@ -11,9 +11,7 @@ namespace UnityEngine
         Sides = 1,
         Above = 2,
         Below = 4,
-        CollidedSides = 1,
-        CollidedAbove = 2,
-        CollidedBelow = 4
+        CollidedAbove = 2
     }
 
     // Serialized: "center", "radius", "height", "stepOffset" (plus Collider's "enabled", "isTrigger").
@@ -29,8 +27,6 @@ namespace UnityEngine
         static readonly List<Bounds> _obstacles = new List<Bounds>();
 
         public bool isGrounded { get; private set; }
-        public Vector3 velocity { get; private set; }
-        public CollisionFlags collisionFlags { get; private set; }
 
         internal override void LocalBox(out Vector3 center, out Vector3 size)
         {
@@ -99,8 +95,6 @@ namespace UnityEngine
 
             Vector3 moved = box.center - start.center;
             transform.position += moved;
-            velocity = Time.deltaTime > 0f ? moved / Time.deltaTime : Vector3.zero;
-            collisionFlags = flags;
             isGrounded = (flags & CollisionFlags.Below) != 0;
             return flags;
         }

@@ -97,22 +97,19 @@ namespace UnityEngine
         }
     }
 
-    // Serialized: "center", "radius", "height", "direction" (0 x, 1 y, 2 z).
+    // Serialized: "center", "radius", "height"; always along y.
     public class CapsuleCollider : Collider
     {
         [field: SerializeField] public Vector3 center { get; set; }
         [field: SerializeField] public float radius { get; set; } = 0.5f;
         [field: SerializeField] public float height { get; set; } = 2f;
-        [field: SerializeField] public int direction { get; set; } = 1;
 
         internal override void LocalBox(out Vector3 center, out Vector3 size)
         {
             center = this.center;
             float length = Mathf.Max(height, radius * 2f);
             float width = radius * 2f;
-            size = direction == 0 ? new Vector3(length, width, width)
-                : direction == 2 ? new Vector3(width, width, length)
-                : new Vector3(width, length, width);
+            size = new Vector3(width, length, width);
         }
     }
 

@@ -6,11 +6,8 @@ namespace UnityEngine
     public enum PrimitiveType
     {
         Sphere = 0,
-        Capsule = 1,
         Cylinder = 2,
-        Cube = 3,
-        Plane = 4,
-        Quad = 5
+        Cube = 3
     }
 
     public partial class GameObject
@@ -35,20 +32,16 @@ namespace UnityEngine
                 case PrimitiveType.Sphere:
                     primitive.AddComponent<SphereCollider>();
                     break;
-                case PrimitiveType.Capsule:
-                case PrimitiveType.Cylinder:
-                    primitive.AddComponent<CapsuleCollider>();
-                    break;
                 default:
-                    primitive.AddComponent<MeshCollider>().sharedMesh = mesh;
+                    primitive.AddComponent<CapsuleCollider>();
                     break;
             }
 
             return primitive;
         }
 
-        // Coarse shapes with the right extents: a cube, octahedra for the sphere and capsule,
-        // a square prism for the cylinder, flat squares for the plane and quad. Shared like Unity's.
+        // Coarse shapes with the right extents: a cube, an octahedron for the sphere, a square prism
+        // for the cylinder. Shared like Unity's.
         static Mesh PrimitiveMesh(PrimitiveType type)
         {
             if (Primitives.Meshes.TryGetValue(type, out Mesh cached) && cached != null)
@@ -60,23 +53,12 @@ namespace UnityEngine
             switch (type)
             {
                 case PrimitiveType.Sphere:
-                case PrimitiveType.Capsule:
-                    float h = type == PrimitiveType.Sphere ? 0.5f : 1f;
                     mesh.vertices = new[]
                     {
-                        new Vector3(0.5f, 0f, 0f), new Vector3(-0.5f, 0f, 0f), new Vector3(0f, h, 0f),
-                        new Vector3(0f, -h, 0f), new Vector3(0f, 0f, 0.5f), new Vector3(0f, 0f, -0.5f)
+                        new Vector3(0.5f, 0f, 0f), new Vector3(-0.5f, 0f, 0f), new Vector3(0f, 0.5f, 0f),
+                        new Vector3(0f, -0.5f, 0f), new Vector3(0f, 0f, 0.5f), new Vector3(0f, 0f, -0.5f)
                     };
                     mesh.triangles = new[] { 0, 2, 4, 0, 5, 2, 0, 4, 3, 0, 3, 5, 1, 4, 2, 1, 2, 5, 1, 3, 4, 1, 5, 3 };
-                    break;
-                case PrimitiveType.Plane:
-                case PrimitiveType.Quad:
-                    float s = type == PrimitiveType.Plane ? 5f : 0.5f;
-                    mesh.vertices = type == PrimitiveType.Plane
-                        ? new[] { new Vector3(-s, 0f, -s), new Vector3(s, 0f, -s), new Vector3(-s, 0f, s), new Vector3(s, 0f, s) }
-                        : new[] { new Vector3(-s, -s, 0f), new Vector3(s, -s, 0f), new Vector3(-s, s, 0f), new Vector3(s, s, 0f) };
-                    mesh.uv = new[] { Vector2.zero, Vector2.right, Vector2.up, Vector2.one };
-                    mesh.triangles = new[] { 0, 2, 1, 2, 3, 1 };
                     break;
                 default:
                     float y = type == PrimitiveType.Cylinder ? 1f : 0.5f;

@@ -8,8 +8,7 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal = 0,
-        Ignore = 1,
-        Collide = 2
+        Ignore = 1
     }
 
     // Serialized: "value" (the bit mask); an int converts to and from it.
@@ -30,7 +29,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public class Collision
@@ -38,8 +36,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Rigidbody rigidbody { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
-        public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public static class Physics
@@ -109,10 +105,6 @@ namespace UnityEngine
             hitInfo = _hits.Count > 0 ? _hits[0] : default;
             return _hits.Count > 0;
         }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
-            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
 
         // Fills results nearest first (any order is allowed) and returns how many were written.
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = float.PositiveInfinity,
@@ -361,33 +353,22 @@ namespace UnityEngine
                 }
             }
 
-            HashSet<Pair> endedContacts = _contacts, endedTriggers = _triggers;
+            // No Exit messages: the game handles none.
+            HashSet<Pair> lastContacts = _contacts, lastTriggers = _triggers;
             _contacts = contacts;
             _triggers = triggers;
             foreach (Pair pair in contacts)
             {
-                string message = endedContacts.Remove(pair) ? "OnCollisionStay" : "OnCollisionEnter";
+                string message = lastContacts.Contains(pair) ? "OnCollisionStay" : "OnCollisionEnter";
                 SendCollision(message, pair.A, pair.B);
                 SendCollision(message, pair.B, pair.A);
             }
 
-            foreach (Pair pair in endedContacts)
-            {
-                SendCollision("OnCollisionExit", pair.A, pair.B);
-                SendCollision("OnCollisionExit", pair.B, pair.A);
-            }
-
             foreach (Pair pair in triggers)
             {
-                string message = endedTriggers.Remove(pair) ? "OnTriggerStay" : "OnTriggerEnter";
+                string message = lastTriggers.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter";
                 Send(pair.A, message, pair.B);
                 Send(pair.B, message, pair.A);
-            }
-
-            foreach (Pair pair in endedTriggers)
-            {
-                Send(pair.A, "OnTriggerExit", pair.B);
-                Send(pair.B, "OnTriggerExit", pair.A);
             }
         }
 

@@ -8,9 +8,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         [field: SerializeField] public bool enabled { get; set; } = true;
-        [field: SerializeField] public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        [field: SerializeField] public bool receiveShadows { get; set; } = true;
-        [field: SerializeField] public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
+        // Never read back: no defaults needed.
+        [field: SerializeField] public ShadowCastingMode shadowCastingMode { get; set; }
+        [field: SerializeField] public bool receiveShadows { get; set; }
+        [field: SerializeField] public LightProbeUsage lightProbeUsage { get; set; }
         [SerializeField] private Material[] _materials = Array.Empty<Material>();
 
         [NonSerialized] private Material _instance;

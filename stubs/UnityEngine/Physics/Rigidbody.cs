@@ -5,40 +5,25 @@ namespace UnityEngine
 {
     public enum ForceMode
     {
-        Force = 0,
-        Impulse = 1,
-        VelocityChange = 2,
         Acceleration = 5
     }
 
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0,
         FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
         FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
         FreezeAll = 126
     }
 
     public enum RigidbodyInterpolation
     {
-        None,
-        Interpolate,
-        Extrapolate
+        Interpolate = 1
     }
 
     public enum CollisionDetectionMode
     {
-        Discrete,
-        Continuous,
-        ContinuousDynamic,
-        ContinuousSpeculative
+        ContinuousDynamic = 2
     }
 
     // Serialized: "mass", "linearDamping", "angularDamping", "useGravity", "isKinematic", "detectCollisions",
@@ -58,8 +43,8 @@ namespace UnityEngine
         public Vector3 linearVelocity { get; set; }
         public Vector3 angularVelocity { get; set; }
 
-        // Accumulated since the last step: acceleration and velocity change, linear and angular.
-        [NonSerialized] private Vector3 _acceleration, _velocityChange, _angularAcceleration, _angularVelocityChange;
+        // Accumulated since the last step: linear and angular acceleration.
+        [NonSerialized] private Vector3 _acceleration, _angularAcceleration;
         // The velocity after integration and before contacts, for Collision.relativeVelocity.
         [NonSerialized] internal Vector3 StepVelocity;
 
@@ -104,29 +89,10 @@ namespace UnityEngine
             }
         }
 
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: _acceleration += force / mass; break;
-                case ForceMode.Acceleration: _acceleration += force; break;
-                case ForceMode.Impulse: _velocityChange += force / mass; break;
-                default: _velocityChange += force; break;
-            }
-        }
+        // ForceMode.Acceleration, the only mode: mass plays no part.
+        public void AddForce(Vector3 force, ForceMode mode) => _acceleration += force;
 
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
-        {
-            Vector3 inertia = Inertia();
-            Vector3 perMass = new Vector3(torque.x / inertia.x, torque.y / inertia.y, torque.z / inertia.z);
-            switch (mode)
-            {
-                case ForceMode.Force: _angularAcceleration += perMass; break;
-                case ForceMode.Acceleration: _angularAcceleration += torque; break;
-                case ForceMode.Impulse: _angularVelocityChange += perMass; break;
-                default: _angularVelocityChange += torque; break;
-            }
-        }
+        public void AddTorque(Vector3 torque, ForceMode mode) => _angularAcceleration += torque;
 
         public Vector3 GetPointVelocity(Vector3 worldPoint) =>
             linearVelocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
@@ -136,43 +102,12 @@ namespace UnityEngine
         {
         }
 
-        // Principal inertia of a solid box the size of the body's collider bounds.
-        Vector3 Inertia()
-        {
-            bool found = false;
-            Bounds all = default;
-            foreach (Collider collider in GetComponentsInChildren<Collider>())
-            {
-                if (collider.isTrigger || collider.attachedRigidbody != this)
-                {
-                    continue;
-                }
-
-                if (found)
-                {
-                    all.Encapsulate(collider.bounds);
-                }
-                else
-                {
-                    all = collider.bounds;
-                    found = true;
-                }
-            }
-
-            Vector3 s = found ? all.size : Vector3.one;
-            float k = mass / 12f;
-            return new Vector3(
-                Mathf.Max(1e-4f, k * (s.y * s.y + s.z * s.z)),
-                Mathf.Max(1e-4f, k * (s.x * s.x + s.z * s.z)),
-                Mathf.Max(1e-4f, k * (s.x * s.x + s.y * s.y)));
-        }
-
         // Applies gravity, forces and damping, then moves and turns the body (about its centre of mass).
         internal void Integrate(float dt)
         {
             Vector3 gravity = useGravity ? Physics.gravity : Vector3.zero;
-            Vector3 v = linearVelocity + (gravity + _acceleration) * dt + _velocityChange;
-            Vector3 w = angularVelocity + _angularAcceleration * dt + _angularVelocityChange;
+            Vector3 v = linearVelocity + (gravity + _acceleration) * dt;
+            Vector3 w = angularVelocity + _angularAcceleration * dt;
             ClearForces();
             v *= 1f / (1f + linearDamping * dt);
             w *= 1f / (1f + angularDamping * dt);
@@ -191,7 +126,7 @@ namespace UnityEngine
 
         internal void ClearForces()
         {
-            _acceleration = _velocityChange = _angularAcceleration = _angularVelocityChange = Vector3.zero;
+            _acceleration = _angularAcceleration = Vector3.zero;
         }
 
         // Zeroes the world axes frozen by the constraints; first is the X flag of the group.

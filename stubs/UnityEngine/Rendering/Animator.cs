@@ -1,16 +1,14 @@
-// Stand-in for UnityEngine.Animator, Avatar, RuntimeAnimatorController and HumanBodyBones (engine): parameters and bone lookup, no playback.
+// Stand-in for UnityEngine.Animator, Avatar, RuntimeAnimatorController and HumanBodyBones (engine): bone lookup; parameters are not kept, no playback.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum HumanBodyBones
     {
-        Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot,
-        Spine, Chest, Neck, Head, LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm,
-        LeftLowerArm, RightLowerArm, LeftHand, RightHand, LeftToes, RightToes, LeftEye, RightEye, Jaw,
-        UpperChest = 54,
-        LastBone = 55
+        LeftLowerLeg = 3,
+        RightLowerLeg = 4,
+        Head = 10,
+        LeftLowerArm = 15
     }
 
     // Placeholder asset: {"type": "RuntimeAnimatorController"}.
@@ -30,8 +28,6 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly Dictionary<int, bool> _bools = new();
-
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         public Avatar avatar { get; set; }
@@ -49,15 +45,14 @@ namespace UnityEngine
             return unchecked((int)hash);
         }
 
-        public void Rebind() => _bools.Clear();
+        // Nothing reads parameters back, so there is nothing to keep or reset.
+        public void Rebind()
+        {
+        }
 
-        public void SetBool(string name, bool value) => _bools[StringToHash(name)] = value;
-
-        public void SetBool(int id, bool value) => _bools[id] = value;
-
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-
-        public bool GetBool(int id) => _bools.TryGetValue(id, out bool value) && value;
+        public void SetBool(int id, bool value)
+        {
+        }
 
         // A human avatar's bone is the first descendant named after it ("Head", or a rig prefix such as "mixamorig:Head").
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)

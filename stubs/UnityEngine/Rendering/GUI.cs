@@ -6,8 +6,7 @@ namespace UnityEngine
 {
     public enum EventType
     {
-        Repaint = 7,
-        Layout = 8
+        Repaint = 7
     }
 
     public sealed class Event
@@ -22,18 +21,16 @@ namespace UnityEngine
     {
         public readonly struct DrawCall
         {
-            public DrawCall(Rect position, Texture texture, Color color, int depth)
+            public DrawCall(Rect position, Texture texture, Color color)
             {
                 Position = position;
                 Texture = texture;
                 Color = color;
-                Depth = depth;
             }
 
             public Rect Position { get; }
             public Texture Texture { get; }
             public Color Color { get; }
-            public int Depth { get; }
         }
 
         // What OnGUI drew in the last frame (cleared before each frame's OnGUI).
@@ -52,7 +49,7 @@ namespace UnityEngine
             }
             if (Event.current != null && Event.current.type == EventType.Repaint)
             {
-                DrawnThisFrame.Add(new DrawCall(position, image, color, depth));
+                DrawnThisFrame.Add(new DrawCall(position, image, color));
             }
         }
 
@@ -70,7 +67,6 @@ namespace UnityEngine
                 DrawnThisFrame.Clear();
                 Event.current = null;
                 color = Color.white;
-                depth = 0;
             };
         }
     }

@@ -6,18 +6,13 @@ namespace UnityEngine
     public enum FogMode
     {
         Linear = 1,
-        Exponential = 2,
         ExponentialSquared = 3
     }
 
-    // Prefab fields: "intensity", "color", "range".
+    // Prefab field: "intensity".
     public class Light : Behaviour
     {
         [field: SerializeField] public float intensity { get; set; } = 1f;
-
-        [field: SerializeField] public Color color { get; set; } = Color.white;
-
-        [field: SerializeField] public float range { get; set; } = 10f;
     }
 
     // The scene's fog; back to Unity's defaults on EngineLoop.Reset.
@@ -52,17 +47,11 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode
     {
-        Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
+        Off = 0
     }
 
     public enum LightProbeUsage
     {
-        Off = 0,
-        BlendProbes = 1,
-        UseProxyVolume = 2,
-        CustomProvided = 4
+        Off = 0
     }
 }

@@ -42,12 +42,6 @@ namespace UnityEngine
             name = source.name;
         }
 
-        public Shader shader
-        {
-            get => _shader;
-            set => _shader = value;
-        }
-
         // The main colour and texture follow the shader: URP's _BaseColor/_BaseMap when declared.
         public Color color
         {
@@ -114,8 +108,6 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => Values[Shader.PropertyToID(name)] = value;
 
-        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
-
         public void SetTexture(string name, Texture value) => Values[Shader.PropertyToID(name)] = value;
 
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
@@ -139,8 +131,6 @@ namespace UnityEngine
     {
         private readonly Dictionary<int, object> _values = new();
 
-        public bool isEmpty => _values.Count == 0;
-
         public void Clear() => _values.Clear();
 
         public void SetFloat(string name, float value) => _values[Shader.PropertyToID(name)] = value;
@@ -158,8 +148,6 @@ namespace UnityEngine
         public Vector4 GetVector(int nameID) => Get<Vector4>(nameID);
 
         public void SetTexture(int nameID, Texture value) => _values[nameID] = value;
-
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID);
 
         // Renderer.GetPropertyBlock/SetPropertyBlock copy values through this (null source clears).
         internal void CopyFrom(MaterialPropertyBlock source)

@@ -3,27 +3,12 @@ namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace
     {
-        Local = 0,
-        World = 1,
-        Custom = 2
-    }
-
-    public enum ParticleSystemCurveMode
-    {
-        Constant = 0,
-        Curve = 1,
-        TwoCurves = 2,
-        TwoConstants = 3
+        World = 1
     }
 
     public enum ParticleSystemRenderMode
     {
-        Billboard = 0,
-        Stretch = 1,
-        HorizontalBillboard = 2,
-        VerticalBillboard = 3,
-        Mesh = 4,
-        None = 5
+        Stretch = 1
     }
 
     // Module structs hold the system, so writes through a copy reach it (as in Unity).
@@ -54,28 +39,14 @@ namespace UnityEngine
         [System.Serializable]
         public struct MinMaxCurve
         {
-            public ParticleSystemCurveMode mode;
-            public float constantMin;
             public float constantMax;
 
-            public MinMaxCurve(float constant)
-            {
-                mode = ParticleSystemCurveMode.Constant;
-                constantMin = constantMax = constant;
-            }
+            public MinMaxCurve(float constant) => constantMax = constant;
 
-            public MinMaxCurve(float min, float max)
-            {
-                mode = ParticleSystemCurveMode.TwoConstants;
-                constantMin = min;
-                constantMax = max;
-            }
+            // Only the upper constant is ever read back.
+            public MinMaxCurve(float min, float max) => constantMax = max;
 
-            public float constant
-            {
-                get => constantMax;
-                set => constantMin = constantMax = value;
-            }
+            public float constant => constantMax;
 
             public static implicit operator MinMaxCurve(float constant) => new(constant);
         }

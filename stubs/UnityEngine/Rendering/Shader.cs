@@ -46,9 +46,6 @@ namespace UnityEngine
 
         public static void SetGlobalMatrixArray(int nameID, Matrix4x4[] values) => Globals[nameID] = values.Clone();
 
-        public static Matrix4x4[] GetGlobalMatrixArray(int nameID) =>
-            Globals.TryGetValue(nameID, out object v) && v is Matrix4x4[] m ? (Matrix4x4[])m.Clone() : null;
-
         // Whether the shader's property list declares the property.
         internal bool Declares(int nameID)
         {

@@ -1,28 +1,21 @@
-// Stand-in for UnityEngine.Texture, Texture2D and Sprite (engine): sizes, sampler settings and pixels.
+// Stand-in for UnityEngine.Texture, Texture2D and Sprite (engine): sizes and sampler settings; pixels are checked, not kept.
 using System;
 
 namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public enum TextureWrapMode
     {
         Repeat = 0,
-        Clamp = 1,
-        Mirror = 2,
-        MirrorOnce = 3
+        Clamp = 1
     }
 
     public enum FilterMode
     {
-        Point = 0,
-        Bilinear = 1,
         Trilinear = 2
     }
 
@@ -38,13 +31,12 @@ namespace UnityEngine
 
         public TextureWrapMode wrapMode { get; set; }
 
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public FilterMode filterMode { get; set; }
     }
 
     // Placeholder asset: {"type": "Texture2D", "fields": {"_width": 256, "_height": 256}}.
     public sealed class Texture2D : Texture
     {
-        [NonSerialized] private Color32[] _pixels;
         [NonSerialized] private bool _unreadable;
 
         private Texture2D()
@@ -62,8 +54,6 @@ namespace UnityEngine
             _height = height;
         }
 
-        public bool isReadable => !_unreadable;
-
         public void SetPixels32(Color32[] colors)
         {
             if (_unreadable)
@@ -74,16 +64,11 @@ namespace UnityEngine
             {
                 throw new ArgumentException("SetPixels32 needs width * height colours.");
             }
-            _pixels = (Color32[])colors.Clone();
         }
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
-            if (makeNoLongerReadable)
-            {
-                _unreadable = true;
-                _pixels = null;
-            }
+            _unreadable |= makeNoLongerReadable;
         }
     }
 
@@ -94,8 +79,6 @@ namespace UnityEngine
         [SerializeField] private float _width;
         [SerializeField] private float _height;
         [SerializeField] private Texture2D _texture;
-
-        public Texture2D texture => _texture;
 
         public Rect rect => _width > 0f || _texture == null
             ? new Rect(0f, 0f, _width, _height)

@@ -33,8 +33,6 @@ namespace UnityEngine.Rendering
 
     public class VolumeComponent : ScriptableObject
     {
-        public bool active = true;
-
         public void SetAllOverridesTo(bool state)
         {
             foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
@@ -135,8 +133,7 @@ namespace UnityEngine.Rendering.Universal
     public enum DepthOfFieldMode
     {
         Off,
-        Gaussian,
-        Bokeh
+        Gaussian
     }
 
     [Serializable]

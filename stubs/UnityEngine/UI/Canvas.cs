@@ -1,13 +1,12 @@
 // Stand-in for UnityEngine.Canvas, CanvasGroup (engine) and UnityEngine.UI.CanvasScaler: data only.
 // Serialized fields: Canvas _renderMode, _sortingOrder, _worldCamera; CanvasGroup _alpha,
-// _interactable, _blocksRaycasts, _ignoreParentGroups; CanvasScaler _uiScaleMode,
-// _referenceResolution, _matchWidthOrHeight.
+// _interactable, _blocksRaycasts; CanvasScaler _uiScaleMode, _referenceResolution,
+// _matchWidthOrHeight.
 namespace UnityEngine
 {
     public enum RenderMode
     {
         ScreenSpaceOverlay,
-        ScreenSpaceCamera,
         WorldSpace
     }
 
@@ -30,32 +29,18 @@ namespace UnityEngine
         [SerializeField] private float _alpha = 1f;
         [SerializeField] private bool _interactable = true;
         [SerializeField] private bool _blocksRaycasts = true;
-        [SerializeField] private bool _ignoreParentGroups;
 
         public float alpha { get => _alpha; set => _alpha = Mathf.Clamp01(value); }
         public bool interactable { get => _interactable; set => _interactable = value; }
         public bool blocksRaycasts { get => _blocksRaycasts; set => _blocksRaycasts = value; }
-        public bool ignoreParentGroups { get => _ignoreParentGroups; set => _ignoreParentGroups = value; }
 
-        // True when every enabled group from t up to the first ignoreParentGroups passes the test.
+        // True when every enabled group from t up its parents passes the test.
         internal static bool GroupsAllow(Transform t, System.Func<CanvasGroup, bool> allows)
         {
             for (; t != null; t = t.parent)
-            {
-                bool stop = false;
-
                 foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
-                {
-                    if (!group.enabled)
-                        continue;
-                    if (!allows(group))
+                    if (group.enabled && !allows(group))
                         return false;
-                    stop |= group.ignoreParentGroups;
-                }
-
-                if (stop)
-                    break;
-            }
 
             return true;
         }
@@ -70,8 +55,7 @@ namespace UnityEngine.UI
         public enum ScaleMode
         {
             ConstantPixelSize,
-            ScaleWithScreenSize,
-            ConstantPhysicalSize
+            ScaleWithScreenSize
         }
 
         [SerializeField] private ScaleMode _uiScaleMode;

@@ -23,7 +23,6 @@ namespace UnityEngine.EventSystems
     {
         private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         private GameObject _selected;
-        private bool _selecting;
 
         // The first enabled EventSystem.
         public static EventSystem current
@@ -36,31 +35,8 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject => _selected;
-        public bool alreadySelecting => _selecting;
 
-        public void SetSelectedGameObject(GameObject selected) =>
-            SetSelectedGameObject(selected, new BaseEventData(this));
-
-        // Sends OnDeselect to the old selection and OnSelect to the new one.
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
-        {
-            if (_selecting)
-            {
-                Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
-                return;
-            }
-
-            _selecting = true;
-
-            if (selected != _selected)
-            {
-                ExecuteEvents.Execute<IDeselectHandler>(_selected, h => h.OnDeselect(pointer));
-                _selected = selected;
-                ExecuteEvents.Execute<ISelectHandler>(_selected, h => h.OnSelect(pointer));
-            }
-
-            _selecting = false;
-        }
+        public void SetSelectedGameObject(GameObject selected) => _selected = selected;
 
         protected override void OnEnable()
         {
@@ -82,10 +58,6 @@ namespace UnityEngine.EventSystems
         };
     }
 
-    public abstract class BaseInputModule : UIBehaviour
-    {
-    }
-
     public class BaseEventData
     {
         private readonly EventSystem _eventSystem;
@@ -98,25 +70,16 @@ namespace UnityEngine.EventSystems
             set
             {
                 if (_eventSystem != null)
-                    _eventSystem.SetSelectedGameObject(value, this);
+                    _eventSystem.SetSelectedGameObject(value);
             }
         }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton
-        {
-            Left,
-            Right,
-            Middle
-        }
-
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
-
-        public InputButton button { get; set; }
     }
 
     public enum MoveDirection
@@ -134,45 +97,30 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public Vector2 moveVector { get; set; }
         public MoveDirection moveDir { get; set; }
     }
 
-    public interface IEventSystemHandler
-    {
-    }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
+    public interface IPointerEnterHandler
     {
         void OnPointerEnter(PointerEventData eventData);
     }
 
-    public interface IPointerExitHandler : IEventSystemHandler
+    public interface IPointerExitHandler
     {
         void OnPointerExit(PointerEventData eventData);
     }
 
-    public interface IPointerClickHandler : IEventSystemHandler
+    public interface IPointerClickHandler
     {
         void OnPointerClick(PointerEventData eventData);
     }
 
-    public interface ISelectHandler : IEventSystemHandler
-    {
-        void OnSelect(BaseEventData eventData);
-    }
-
-    public interface IDeselectHandler : IEventSystemHandler
-    {
-        void OnDeselect(BaseEventData eventData);
-    }
-
-    public interface IMoveHandler : IEventSystemHandler
+    public interface IMoveHandler
     {
         void OnMove(AxisEventData eventData);
     }
 
-    public interface ISubmitHandler : IEventSystemHandler
+    public interface ISubmitHandler
     {
         void OnSubmit(BaseEventData eventData);
     }
@@ -180,10 +128,10 @@ namespace UnityEngine.EventSystems
     internal static class ExecuteEvents
     {
         // Calls every active and enabled component of the object that implements T.
-        internal static bool Execute<T>(GameObject target, Action<T> call) where T : class
+        internal static void Execute<T>(GameObject target, Action<T> call) where T : class
         {
             if (target == null)
-                return false;
+                return;
 
             List<T> handlers = new List<T>();
 
@@ -193,8 +141,6 @@ namespace UnityEngine.EventSystems
 
             foreach (T handler in handlers)
                 call(handler);
-
-            return handlers.Count > 0;
         }
 
         // The object itself or its nearest parent that handles T.
@@ -212,27 +158,11 @@ namespace UnityEngine.EventSystems
     public enum EventTriggerType
     {
         PointerEnter,
-        PointerExit,
-        PointerDown,
-        PointerUp,
-        PointerClick,
-        Drag,
-        Drop,
-        Scroll,
-        UpdateSelected,
-        Select,
-        Deselect,
-        Move,
-        InitializePotentialDrag,
-        BeginDrag,
-        EndDrag,
-        Submit,
-        Cancel
+        PointerExit
     }
 
     // Serialized field: _triggers (list of {eventID, callback}).
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler,
-        IPointerClickHandler, ISelectHandler, IDeselectHandler, IMoveHandler, ISubmitHandler
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         [Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData>
@@ -242,13 +172,13 @@ namespace UnityEngine.EventSystems
         [Serializable]
         public class Entry
         {
-            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public EventTriggerType eventID;
             public TriggerEvent callback = new TriggerEvent();
         }
 
         [SerializeField] private List<Entry> _triggers = new List<Entry>();
 
-        public List<Entry> triggers { get => _triggers ??= new List<Entry>(); set => _triggers = value; }
+        public List<Entry> triggers => _triggers ??= new List<Entry>();
 
         private void Execute(EventTriggerType id, BaseEventData eventData)
         {
@@ -259,11 +189,6 @@ namespace UnityEngine.EventSystems
 
         public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
         public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
-        public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
-        public virtual void OnSelect(BaseEventData eventData) => Execute(EventTriggerType.Select, eventData);
-        public virtual void OnDeselect(BaseEventData eventData) => Execute(EventTriggerType.Deselect, eventData);
-        public virtual void OnMove(AxisEventData eventData) => Execute(EventTriggerType.Move, eventData);
-        public virtual void OnSubmit(BaseEventData eventData) => Execute(EventTriggerType.Submit, eventData);
     }
 
     // Driver for the player and tests: a left click by a pointer, without raycasting geometry.

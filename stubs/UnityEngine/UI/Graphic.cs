@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI Graphic, MaskableGraphic, Image and RawImage: data, no drawing.
+// Stand-in for UnityEngine.UI Graphic, Image and RawImage: data, no drawing.
 // Serialized fields: Graphic _color, _raycastTarget, _material; Image _sprite, _type,
 // _fillMethod, _fillAmount, _fillOrigin.
 namespace UnityEngine.UI
@@ -16,39 +16,23 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => transform as RectTransform;
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public enum Type
         {
             Simple,
-            Sliced,
-            Tiled,
             Filled
         }
 
         public enum FillMethod
         {
-            Horizontal,
             Vertical,
-            Radial90,
-            Radial180,
             Radial360
-        }
-
-        public enum OriginHorizontal
-        {
-            Left,
-            Right
         }
 
         public enum OriginVertical
         {
-            Bottom,
-            Top
+            Bottom
         }
 
         [SerializeField] private Sprite _sprite;
@@ -64,7 +48,7 @@ namespace UnityEngine.UI
         public int fillOrigin { get => _fillOrigin; set => _fillOrigin = value; }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
     }
 }

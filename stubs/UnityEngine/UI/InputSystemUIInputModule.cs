@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.InputSystem.UI
 {
-    public class InputSystemUIInputModule : BaseInputModule
+    public class InputSystemUIInputModule : UIBehaviour
     {
         private const float MoveDeadZone = 0.6f;
 

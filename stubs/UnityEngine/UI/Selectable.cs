@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI Selectable, Navigation, Button, Slider and Toggle: state and events.
 // Serialized fields: Selectable _interactable, _navigation {mode, selectOnUp/Down/Left/Right};
-// Button _onClick; Slider _minValue, _maxValue, _wholeNumbers, _value, _onValueChanged;
+// Button _onClick; Slider _minValue, _maxValue, _value, _onValueChanged;
 // Toggle _isOn, _onValueChanged.
 using System;
 using System.Collections.Generic;
@@ -42,8 +42,7 @@ namespace UnityEngine.UI
         public bool interactable { get => _interactable; set => _interactable = value; }
         public Navigation navigation { get => _navigation; set => _navigation = value; }
 
-        // Interactable, and every CanvasGroup up the parents (to one that ignores its parents)
-        // allows interaction.
+        // Interactable, and every CanvasGroup up the parents allows interaction.
         public virtual bool IsInteractable() =>
             _interactable && CanvasGroup.GroupsAllow(transform, group => group.interactable);
 
@@ -51,7 +50,7 @@ namespace UnityEngine.UI
         {
             EventSystem system = EventSystem.current;
 
-            if (system != null && !system.alreadySelecting)
+            if (system != null)
                 system.SetSelectedGameObject(gameObject);
         }
 
@@ -186,7 +185,7 @@ namespace UnityEngine.UI
 
         [SerializeField] private ButtonClickedEvent _onClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick { get => _onClick ??= new ButtonClickedEvent(); set => _onClick = value; }
+        public ButtonClickedEvent onClick => _onClick ??= new ButtonClickedEvent();
 
         private void Press()
         {
@@ -194,11 +193,7 @@ namespace UnityEngine.UI
                 onClick.Invoke();
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left)
-                Press();
-        }
+        public virtual void OnPointerClick(PointerEventData eventData) => Press();
 
         public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
@@ -212,25 +207,20 @@ namespace UnityEngine.UI
 
         [SerializeField] private float _minValue;
         [SerializeField] private float _maxValue = 1f;
-        [SerializeField] private bool _wholeNumbers;
         [SerializeField] private float _value;
         [SerializeField] private SliderEvent _onValueChanged = new SliderEvent();
 
         public float minValue { get => _minValue; set { _minValue = value; Set(_value, true); } }
         public float maxValue { get => _maxValue; set { _maxValue = value; Set(_value, true); } }
-        public bool wholeNumbers { get => _wholeNumbers; set { _wholeNumbers = value; Set(_value, true); } }
-        public virtual float value { get => _wholeNumbers ? Mathf.Round(_value) : _value; set => Set(value, true); }
-        public SliderEvent onValueChanged { get => _onValueChanged ??= new SliderEvent(); set => _onValueChanged = value; }
+        public virtual float value { get => _value; set => Set(value, true); }
+        public SliderEvent onValueChanged => _onValueChanged ??= new SliderEvent();
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
-        // Clamps to [minValue, maxValue] (rounded with wholeNumbers); raises onValueChanged on a change.
+        // Clamps to [minValue, maxValue]; raises onValueChanged on a change.
         private void Set(float input, bool sendCallback)
         {
             float clamped = Mathf.Clamp(input, _minValue, _maxValue);
-
-            if (_wholeNumbers)
-                clamped = Mathf.Round(clamped);
 
             if (clamped == _value)
                 return;
@@ -242,7 +232,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, ISubmitHandler
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
@@ -253,7 +243,7 @@ namespace UnityEngine.UI
         [SerializeField] private ToggleEvent _onValueChanged = new ToggleEvent();
 
         public bool isOn { get => _isOn; set => Set(value, true); }
-        public ToggleEvent onValueChanged { get => _onValueChanged ??= new ToggleEvent(); set => _onValueChanged = value; }
+        public ToggleEvent onValueChanged => _onValueChanged ??= new ToggleEvent();
 
         public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
@@ -268,18 +258,11 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
         }
 
-        private void InternalToggle()
+        // Submit flips it when active and interactable.
+        public virtual void OnSubmit(BaseEventData eventData)
         {
             if (IsActive() && IsInteractable())
                 isOn = !isOn;
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button == PointerEventData.InputButton.Left)
-                InternalToggle();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine.Events
 
         // A snapshot: listeners added or removed during Invoke take effect on the next one.
         private protected Delegate[] Calls() => _calls == null ? Array.Empty<Delegate>() : _calls.ToArray();
-
-        public void RemoveAllListeners() => _calls?.Clear();
     }
 
     [Serializable]
@@ -41,8 +39,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
 
         public void Invoke(T0 arg0)
         {

@@ -1,15 +1,9 @@
-// Stand-in for UnityEngine.Random (engine): seeded pseudo-random numbers.
-using System;
-
+// Stand-in for UnityEngine.Random (engine): pseudo-random numbers.
 namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random _rng = new System.Random();
-
-        public static void InitState(int seed) => _rng = new System.Random(seed);
-
-        public static float value => (float)_rng.NextDouble();
+        private static readonly System.Random _rng = new System.Random();
 
         // Inclusive of both ends.
         public static float Range(float minInclusive, float maxInclusive) =>
