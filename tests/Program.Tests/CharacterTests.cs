@@ -85,7 +85,7 @@ namespace Program.Tests
         public void PressJustBeforeLandingOrJustAfterLeavingAnEdgeStillJumps()
         {
             Build(PlayerCharacterType.FirstPerson);
-            Tap(Key.Space);
+            PressForOneFrame(Key.Space);
             Assert.True(EngineLoop.RunUntil(() => _body.CurrentVelocity.y < 0f && _body.Position.y < 0.5f, 2f));
             Assert.True(_body.Position.y > 0.1f);
             Assert.True(Jump() > 0.9f);
@@ -106,7 +106,7 @@ namespace Program.Tests
             _controller.Disable();
             Assert.True(Jump() < 0.01f);
             _controller.Enable();
-            Tap(Key.Space);
+            PressForOneFrame(Key.Space);
             EngineLoop.Run(0.33f);
             float peak = _body.Position.y;
             Assert.True(peak > 1f);
@@ -224,7 +224,7 @@ namespace Program.Tests
             var updates = new ControllersUpdateService();
             Character body = _body;
             updates.Add(_controller, () => body == null || body.IsDestroyed);
-            new GameObject("ControllersUpdate").AddComponent<ControllersDriver>().Service = updates;
+            new GameObject("ControllersUpdate").AddComponent<Ticker>().Service = updates;
             _controller.Enable();
             container.Resolve<AppStateService>().SetState(AppState.Gameplay);
             EngineLoop.Run(0.1f);
@@ -243,7 +243,7 @@ namespace Program.Tests
         private float Jump(float seconds = 0.6f)
         {
             float top = float.MinValue;
-            Tap(Key.Space);
+            PressForOneFrame(Key.Space);
             for (float t = 0f; t < seconds; t += 1f / 60f)
             {
                 top = Mathf.Max(top, _body.Position.y);
@@ -253,19 +253,11 @@ namespace Program.Tests
             return top;
         }
 
-        private static void Tap(Key key)
+        private static void PressForOneFrame(Key key)
         {
             InputDevicesState.SetKey(key, true);
             EngineLoop.Step();
             InputDevicesState.SetKey(key, false);
-        }
-
-        /// <summary>Updates the controllers each frame, as GameplaySceneBootstrap.Update does.</summary>
-        private sealed class ControllersDriver : MonoBehaviour
-        {
-            public ControllersUpdateService Service;
-
-            private void Update() => Service?.Update(Time.deltaTime);
         }
     }
 }

@@ -547,14 +547,6 @@ namespace Program.Tests
             return rose;
         }
 
-        private static void Tap(Key key)
-        {
-            InputDevicesState.SetKey(key, true);
-            EngineLoop.Step();
-            InputDevicesState.SetKey(key, false);
-            EngineLoop.Step();
-        }
-
         private static void Hold(float seconds)
         {
             InputDevicesState.SetKey(Key.E, true);

@@ -227,20 +227,5 @@ namespace Program.Tests
 
         private Button[] Choices() => System.Array.FindAll(
             _view.transform.Find("Window/Choices").GetComponentsInChildren<Button>(), b => b.gameObject.activeInHierarchy);
-
-        private sealed class Ticker : MonoBehaviour
-        {
-            public ControllersUpdateService Service;
-
-            private void Update() => Service.Update(Time.deltaTime);
-        }
-
-        private static void Tap(Key key)
-        {
-            InputDevicesState.SetKey(key, true);
-            EngineLoop.Step();
-            InputDevicesState.SetKey(key, false);
-            EngineLoop.Step();
-        }
     }
 }

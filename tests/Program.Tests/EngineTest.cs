@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using _Project.Develop.Runtime.Infrastructure.DI;
 using _Project.Develop.Runtime.Infrastructure.Scopes;
+using _Project.Develop.Runtime.Utilities.Controllers;
 using _Project.Develop.Runtime.Utilities.SceneManagement;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -82,6 +84,23 @@ namespace Program.Tests
         protected static GameObject Named(string name) => System.Linq.Enumerable.FirstOrDefault(
             Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == name && t.gameObject.activeInHierarchy)?.gameObject;
 
+        /// <summary>Presses a key for one frame and releases it in the next.</summary>
+        protected static void Tap(Key key)
+        {
+            InputDevicesState.SetKey(key, true);
+            EngineLoop.Step();
+            InputDevicesState.SetKey(key, false);
+            EngineLoop.Step();
+        }
+
         protected static T Find<T>() where T : Object => Object.FindAnyObjectByType<T>();
+
+        /// <summary>Updates the hero's controllers each frame, as GameplaySceneBootstrap.Update does.</summary>
+        protected sealed class Ticker : MonoBehaviour
+        {
+            public ControllersUpdateService Service;
+
+            private void Update() => Service?.Update(Time.deltaTime);
+        }
     }
 }

@@ -124,14 +124,6 @@ namespace Program.Tests
         private static bool Shown(string text) => Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None)
             .Any(t => t.isActiveAndEnabled && t.text.Contains(text));
 
-        private static void Tap(Key key)
-        {
-            InputDevicesState.SetKey(key, true);
-            EngineLoop.Step();
-            InputDevicesState.SetKey(key, false);
-            EngineLoop.Step();
-        }
-
         private static void Hold(Key key, float seconds)
         {
             InputDevicesState.SetKey(key, true);

@@ -125,13 +125,5 @@ namespace Program.Tests
             Tap(Key.Space);
             Assert.Equal(1, jumps);
         }
-
-        private static void Tap(Key key)
-        {
-            InputDevicesState.SetKey(key, true);
-            EngineLoop.Step();
-            InputDevicesState.SetKey(key, false);
-            EngineLoop.Step();
-        }
     }
 }

@@ -522,20 +522,5 @@ namespace Program.Tests
             EngineLoop.Step();
             EngineLoop.Step();
         }
-
-        private static void Tap(Key key)
-        {
-            InputDevicesState.SetKey(key, true);
-            EngineLoop.Step();
-            InputDevicesState.SetKey(key, false);
-            EngineLoop.Step();
-        }
-
-        private sealed class Ticker : MonoBehaviour
-        {
-            public ControllersUpdateService Service;
-
-            private void Update() => Service.Update(Time.deltaTime);
-        }
     }
 }
