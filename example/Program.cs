@@ -71,22 +71,31 @@ void Execute(string[] words)
 
 void Click(string name)
 {
-    Button button = Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
-        .FirstOrDefault(b => b.isActiveAndEnabled && (b.name == name || Label(b) == name));
-    if (button == null || !PointerSimulator.Click(button.gameObject))
-        Console.WriteLine($"No button '{name}' that a pointer can reach");
+    Selectable control = Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None)
+        .FirstOrDefault(s => s.isActiveAndEnabled && (s.name == name || Label(s) == name));
+    if (control == null || !PointerSimulator.Click(control.gameObject))
+        Console.WriteLine($"No control '{name}' that a pointer can reach");
 }
 
+// Texts outside controls, then a line per control: its kind, name, [label] and state.
 void PrintScreen()
 {
     foreach (TMP_Text text in Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
-        if (text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text) && text.GetComponentInParent<Button>() == null)
+        if (text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text) && text.GetComponentInParent<Selectable>() == null)
             Console.WriteLine($"  text: {text.text}");
-    foreach (Button button in Object.FindObjectsByType<Button>(FindObjectsSortMode.None))
-        if (button.isActiveAndEnabled)
-            Console.WriteLine($"  button: {button.name} [{Label(button)}]{(PointerSimulator.CanReach(button.gameObject) && button.IsInteractable() ? "" : " (locked)")}");
+    foreach (Selectable control in Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None))
+        if (control.isActiveAndEnabled)
+            Console.WriteLine($"  {Describe(control)}{(PointerSimulator.CanReach(control.gameObject) && control.IsInteractable() ? "" : " (locked)")}");
 }
 
-static string Label(Button button) => button.GetComponentInChildren<TMP_Text>()?.text;
+static string Describe(Selectable control) => control switch
+{
+    Slider slider => $"slider: {slider.name} [{Label(slider)}] {slider.value.ToString("0.##", CultureInfo.InvariantCulture)}",
+    Toggle toggle => $"toggle: {toggle.name} [{Label(toggle)}] {(toggle.isOn ? "on" : "off")}",
+    TMP_Dropdown dropdown => $"dropdown: {dropdown.name} [{Label(dropdown)}] {dropdown.captionText?.text}",
+    _ => $"button: {control.name} [{Label(control)}]"
+};
+
+static string Label(Selectable control) => control.GetComponentInChildren<TMP_Text>()?.text;
 
 static float Number(string word) => float.Parse(word, CultureInfo.InvariantCulture);

@@ -1,6 +1,5 @@
 using _Project.Develop.Runtime.Infrastructure.DI;
 using _Project.Develop.Runtime.UI.Confirm;
-using _Project.Develop.Runtime.UI.Core.Popup.TestPopup;
 using _Project.Develop.Runtime.UI.Settings;
 using _Project.Develop.Runtime.Utilities.CoroutinesManagement;
 using _Project.Develop.Runtime.Utilities.DataManagement;
@@ -39,11 +38,6 @@ namespace _Project.Develop.Runtime.UI
                 _container.Resolve<ISaveLoadService>(),
                 _container.Resolve<ITextLocalizer>(),
                 _container.Resolve<ICommonInput>());
-        }
-
-        public TestPopupPresenter CreateTestPopupPresenter(TestPopupView view)
-        {
-            return new TestPopupPresenter(view, _container.Resolve<ICoroutinesPerformer>());
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Yarn.Unity
 
         public MarkupParseResult TextWithoutCharacterName { get; set; }
 
-        // The line's tags without '#' (the "line:" id tag excluded).
+        // The line's tags without '#'.
         public string[] Metadata { get; set; } = Array.Empty<string>();
     }
 

@@ -84,6 +84,13 @@ namespace Program.Tests
         protected static GameObject Named(string name) => System.Linq.Enumerable.FirstOrDefault(
             Object.FindObjectsByType<Transform>(FindObjectsSortMode.None), t => t.name == name && t.gameObject.activeInHierarchy)?.gameObject;
 
+        /// <summary>Clicks the named object as a pointer does, then runs a frame.</summary>
+        protected static void Click(string name)
+        {
+            Assert.True(UnityEngine.EventSystems.PointerSimulator.Click(Named(name)), $"{name} can't be clicked");
+            EngineLoop.Step();
+        }
+
         /// <summary>Presses a key for one frame and releases it in the next.</summary>
         protected static void Tap(Key key)
         {

@@ -75,7 +75,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void SettingsOverPauseLocksPauseButtonsUntilClosed()
+        public void SettingsOverPauseLocksPauseButtonsUntilClosedAndItsSensitivitySliderTurnsTheHero()
         {
             StartGameplay(playIntro: false);
             Tap(Key.Escape);
@@ -84,6 +84,9 @@ namespace Program.Tests
             EngineLoop.Run(0.5f);
             Assert.NotNull(Find<SettingsPopupView>());
             Assert.False(Named("Resume").GetComponent<Button>().IsInteractable());
+            Assert.True(PointerSimulator.Click(Named("GameTab")));
+            Tap(Key.DownArrow);
+            Tap(Key.RightArrow);
             Tap(Key.Escape);
             Assert.NotNull(Find<PausePopupView>());
 
@@ -91,6 +94,14 @@ namespace Program.Tests
             Assert.True(Find<SettingsPopupView>() == null);
             Assert.True(Named("Resume").GetComponent<Button>().IsInteractable());
             Assert.Equal("Settings", EventSystem.current.currentSelectedGameObject.name);
+
+            Assert.True(PointerSimulator.Click(Named("Resume")));
+            EngineLoop.Run(0.5f);
+            Transform hero = Find<Character>().transform;
+            float yaw = hero.eulerAngles.y;
+            InputDevicesState.MoveMouse(new Vector2(100f, 0f));
+            EngineLoop.Run(0.1f);
+            Assert.Equal(12.9f, Mathf.DeltaAngle(yaw, hero.eulerAngles.y), 2);
         }
 
         [Fact]

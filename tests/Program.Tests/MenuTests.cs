@@ -75,11 +75,14 @@ namespace Program.Tests
 
             Click("AudioTab");
             Assert.Null(Named("GraphicsPanel"));
-            Control<Slider>("MasterVolume").value = 0.5f;
+            Tap(Key.DownArrow);
+            Tap(Key.LeftArrow);
+            Assert.Equal(0.9f, Control<Slider>("MasterVolume").value, 4);
             Assert.True(Resources.Load<AudioMixer>("Audio/MainMixer").GetFloat("MasterVolume", out float decibels));
-            Assert.Equal(20f * System.MathF.Log10(0.5f), decibels, 3);
+            Assert.Equal(20f * System.MathF.Log10(0.9f), decibels, 3);
             var saved = Resolve<ISaveLoadService>().LoadAsync<SettingsData>().Result;
-            Assert.Equal((LoadStatus.Success, 0.5f), (saved.Status, saved.Data.MasterVolume));
+            Assert.Equal(LoadStatus.Success, saved.Status);
+            Assert.Equal(0.9f, saved.Data.MasterVolume, 4);
 
             Click("Close");
             EngineLoop.Run(0.5f);
@@ -124,12 +127,6 @@ namespace Program.Tests
             Assert.True(LoadingScreenShown());
             Assert.True(EngineLoop.RunUntil(() => args != null));
             Assert.True(((GameplayInputArgs)args).PlayIntro);
-        }
-
-        private static void Click(string name)
-        {
-            Assert.True(PointerSimulator.Click(Named(name)), $"{name} can't be clicked");
-            EngineLoop.Step();
         }
 
         private static string Text(string name) => Named(name).GetComponent<TMP_Text>().text;

@@ -5,6 +5,7 @@ using _Project.Develop.Runtime.Utilities.DataManagement.KeysStorage;
 using _Project.Develop.Runtime.Utilities.DataManagement.Serializers;
 using _Project.Develop.Runtime.Utilities.Foundation.Text;
 using _Project.Develop.Runtime.Utilities.Settings;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.Localization;
@@ -71,7 +72,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void LanguageChangeSwitchesLocalizedTexts()
+        public void LanguageChosenInSettingsPopupSwitchesLocalizedTexts()
         {
             StartGame();
             var localizer = Resolve<ITextLocalizer>();
@@ -81,16 +82,20 @@ namespace Program.Tests
             var localeChanges = 0;
             LocalizationSettings.SelectedLocaleChanged += _ => localeChanges++;
             Assert.Equal("Низкое", localizer.Get("UI", "Low"));
+            Assert.Equal("Играть", Label("Play"));
 
-            SettingsData settings = Resolve<SettingsService>().GetSnapshot();
-            settings.LanguageCode = "en";
-            Resolve<SettingsService>().ReadFrom(settings);
-            EngineLoop.Step();
+            Click("Settings");
+            Click("GameTab");
+            Click("Language");
+            Assert.Equal("Язык", Label("Language"));
+            Click("Item 1: English");
 
             Assert.Equal(1, localeChanges);
             Assert.Equal("Low", localizer.Get("UI", "Low"));
             Assert.Equal("Loading...", shown);
             Assert.Equal("No such key", localizer.Get("UI", "No such key"));
+            Assert.Equal("Language", Label("Language"));
+            Assert.Equal("Play", Label("Play"));
         }
 
         [Fact]
@@ -108,6 +113,8 @@ namespace Program.Tests
             Assert.Equal(3f, announced);
             Assert.Equal(3f, settings.MouseSensitivity);
         }
+
+        private static string Label(string name) => Named(name).GetComponentInChildren<TMP_Text>().text;
 
         private static SettingsData Defaults()
         {

@@ -13,7 +13,6 @@ namespace _Project.Develop.Runtime.UI.Core
     {
         private readonly Dictionary<string, string> _viewIDToResourcesPath = new Dictionary<string, string>
         {
-            { ViewIDs.TestPopup, "UI/Popups/TestPopup" },
             { ViewIDs.ConfirmPopup, "UI/Popups/ConfirmPopup" },
             { ViewIDs.SettingsPopup, "UI/Popups/SettingsPopup" },
             { ViewIDs.PausePopup, "UI/Gameplay/PausePopup" },

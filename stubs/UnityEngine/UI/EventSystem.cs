@@ -110,6 +110,11 @@ namespace UnityEngine.EventSystems
         void OnPointerExit(PointerEventData eventData);
     }
 
+    public interface IPointerDownHandler
+    {
+        void OnPointerDown(PointerEventData eventData);
+    }
+
     public interface IPointerClickHandler
     {
         void OnPointerClick(PointerEventData eventData);
@@ -123,6 +128,11 @@ namespace UnityEngine.EventSystems
     public interface ISubmitHandler
     {
         void OnSubmit(BaseEventData eventData);
+    }
+
+    public interface ICancelHandler
+    {
+        void OnCancel(BaseEventData eventData);
     }
 
     internal static class ExecuteEvents
@@ -199,8 +209,8 @@ namespace UnityEngine.EventSystems
             target != null && target.activeInHierarchy
             && CanvasGroup.GroupsAllow(target.transform, group => group.blocksRaycasts);
 
-        // Pointer enter (the target and its parents), click (the nearest click handler up from
-        // the target), then exit. Returns whether the pointer reached the target.
+        // Pointer enter (the target and its parents), press and click (the nearest press and click
+        // handlers up from the target), then exit. Returns whether the pointer reached the target.
         public static bool Click(GameObject target)
         {
             if (!CanReach(target))
@@ -215,6 +225,8 @@ namespace UnityEngine.EventSystems
             foreach (GameObject go in path)
                 ExecuteEvents.Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
 
+            GameObject pressed = ExecuteEvents.GetEventHandler<IPointerDownHandler>(target);
+            ExecuteEvents.Execute<IPointerDownHandler>(pressed, h => h.OnPointerDown(data));
             GameObject clicked = ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             ExecuteEvents.Execute<IPointerClickHandler>(clicked, h => h.OnPointerClick(data));
 

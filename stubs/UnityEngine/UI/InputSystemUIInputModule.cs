@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.InputSystem.UI.InputSystemUIInputModule: submit and navigation on the selection.
+// Stand-in for UnityEngine.InputSystem.UI.InputSystemUIInputModule: submit, cancel and navigation on the selection.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.InputSystem.UI
@@ -21,8 +21,8 @@ namespace UnityEngine.InputSystem.UI
 
         private MoveDirection _lastMove = MoveDirection.None;
 
-        // Runs only while enabled: a new move direction moves the selection, then Submit pressed
-        // this frame submits the selected object (a Button clicks if interactable).
+        // Runs only while enabled: a new move direction moves the selection, then Submit and Cancel
+        // pressed this frame go to the selected object (a Button clicks if interactable).
         protected virtual void Update()
         {
             EventSystem system = EventSystem.current;
@@ -41,13 +41,17 @@ namespace UnityEngine.InputSystem.UI
                 ExecuteEvents.Execute<IMoveHandler>(system.currentSelectedGameObject, h => h.OnMove(data));
             }
 
-            if (submit != null && submit.action != null && submit.action.WasPressedThisFrame()
-                && system.currentSelectedGameObject != null)
-            {
-                BaseEventData data = new BaseEventData(system);
-                ExecuteEvents.Execute<ISubmitHandler>(system.currentSelectedGameObject, h => h.OnSubmit(data));
-            }
+            BaseEventData eventData = new BaseEventData(system);
+
+            if (Pressed(submit))
+                ExecuteEvents.Execute<ISubmitHandler>(system.currentSelectedGameObject, h => h.OnSubmit(eventData));
+
+            if (Pressed(cancel))
+                ExecuteEvents.Execute<ICancelHandler>(system.currentSelectedGameObject, h => h.OnCancel(eventData));
         }
+
+        private static bool Pressed(InputActionReference reference) =>
+            reference != null && reference.action != null && reference.action.WasPressedThisFrame();
 
         protected override void OnDisable()
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI Selectable, Navigation, Button, Slider and Toggle: state and events.
+// Stand-in for UnityEngine.UI Selectable, Navigation, Button, Slider and Toggle: state, events, pointer and keys.
 // Serialized fields: Selectable _interactable, _navigation {mode, selectOnUp/Down/Left/Right};
 // Button _onClick; Slider _minValue, _maxValue, _value, _onValueChanged;
 // Toggle _isOn, _onValueChanged.
@@ -32,7 +32,7 @@ namespace UnityEngine.UI
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
 
-    public class Selectable : UIBehaviour, IMoveHandler
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler
     {
         internal static readonly List<Selectable> s_All = new List<Selectable>();
 
@@ -52,6 +52,13 @@ namespace UnityEngine.UI
 
             if (system != null)
                 system.SetSelectedGameObject(gameObject);
+        }
+
+        // A press selects it when it is interactable and navigable.
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (IsInteractable() && _navigation.mode != Navigation.Mode.None)
+                Select();
         }
 
         public virtual void OnMove(AxisEventData eventData)
@@ -217,6 +224,23 @@ namespace UnityEngine.UI
 
         public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
+        // Left/Right step the value by a tenth of its range when the navigation has no neighbour
+        // that way; otherwise the selection moves.
+        public override void OnMove(AxisEventData eventData)
+        {
+            MoveDirection direction = eventData.moveDir;
+
+            if (!IsActive() || !IsInteractable() || (direction != MoveDirection.Left && direction != MoveDirection.Right)
+                || FindSelectableOn(direction) != null)
+            {
+                base.OnMove(eventData);
+                return;
+            }
+
+            float step = (_maxValue - _minValue) * 0.1f;
+            value = _value + (direction == MoveDirection.Right ? step : -step);
+        }
+
         // Clamps to [minValue, maxValue]; raises onValueChanged on a change.
         private void Set(float input, bool sendCallback)
         {
@@ -232,7 +256,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : Selectable, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
@@ -258,11 +282,15 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
         }
 
-        // Submit flips it when active and interactable.
-        public virtual void OnSubmit(BaseEventData eventData)
+        // A click or Submit flips it when active and interactable.
+        private void Flip()
         {
             if (IsActive() && IsInteractable())
                 isOn = !isOn;
         }
+
+        public virtual void OnPointerClick(PointerEventData eventData) => Flip();
+
+        public virtual void OnSubmit(BaseEventData eventData) => Flip();
     }
 }
