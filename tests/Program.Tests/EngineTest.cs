@@ -5,6 +5,7 @@ using _Project.Develop.Runtime.Infrastructure.Scopes;
 using _Project.Develop.Runtime.Utilities.Controllers;
 using _Project.Develop.Runtime.Utilities.SceneManagement;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -87,7 +88,7 @@ namespace Program.Tests
         /// <summary>Clicks the named object as a pointer does, then runs a frame.</summary>
         protected static void Click(string name)
         {
-            Assert.True(UnityEngine.EventSystems.PointerSimulator.Click(Named(name)), $"{name} can't be clicked");
+            Assert.True(PointerSimulator.Click(Named(name)), $"{name} can't be clicked");
             EngineLoop.Step();
         }
 

@@ -84,7 +84,7 @@ namespace Program.Tests
             EngineLoop.Run(0.5f);
             Assert.NotNull(Find<SettingsPopupView>());
             Assert.False(Named("Resume").GetComponent<Button>().IsInteractable());
-            Assert.True(PointerSimulator.Click(Named("GameTab")));
+            Click("GameTab");
             Tap(Key.DownArrow);
             Tap(Key.RightArrow);
             Tap(Key.Escape);
@@ -95,7 +95,7 @@ namespace Program.Tests
             Assert.True(Named("Resume").GetComponent<Button>().IsInteractable());
             Assert.Equal("Settings", EventSystem.current.currentSelectedGameObject.name);
 
-            Assert.True(PointerSimulator.Click(Named("Resume")));
+            Click("Resume");
             EngineLoop.Run(0.5f);
             Transform hero = Find<Character>().transform;
             float yaw = hero.eulerAngles.y;

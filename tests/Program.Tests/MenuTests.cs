@@ -81,8 +81,7 @@ namespace Program.Tests
             Assert.True(Resources.Load<AudioMixer>("Audio/MainMixer").GetFloat("MasterVolume", out float decibels));
             Assert.Equal(20f * System.MathF.Log10(0.9f), decibels, 3);
             var saved = Resolve<ISaveLoadService>().LoadAsync<SettingsData>().Result;
-            Assert.Equal(LoadStatus.Success, saved.Status);
-            Assert.Equal(0.9f, saved.Data.MasterVolume, 4);
+            Assert.Equal((LoadStatus.Success, 0.9f), (saved.Status, saved.Data.MasterVolume));
 
             Click("Close");
             EngineLoop.Run(0.5f);
