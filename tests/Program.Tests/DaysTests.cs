@@ -34,6 +34,7 @@ namespace Program.Tests
             StartStory();
             Assert.NotNull(Named("Foundation").GetComponent<Collider>());
             Assert.Equal(1f, Drag("Entry door Pivot", At(0f, -2.8f), new Vector2(30f, 0f)));
+            Assert.True(Named("Entry door").transform.position.z < -4f, "the entry door swings into the house");
             Assert.Equal(1f, Drag("Cabinet front Pivot", At(2.2f, 1.2f), new Vector2(-30f, 0f)));
 
             // The rug slides off the hatch once; the hatch refuses with its line until the key is taken.
@@ -60,6 +61,8 @@ namespace Program.Tests
             Assert.Equal(new[] { 20f, 20f }, boards.Select(board => board.HeatValue));
             Assert.All(boards, board => Assert.StartsWith("Broken furniture board", board.transform.GetChild(0).name));
             Assert.Equal(2, Named("Dresser").GetComponentsInChildren<FuelItem>(true).Length);
+            Assert.Equal(Named("Broken furniture board.003").transform.lossyScale,
+                Named("Dresser").GetComponentsInChildren<FuelItem>(true)[0].transform.GetChild(0).lossyScale);
             OpenStove();
             float heat = Stove.Heat;
             Burn(books[0]);

@@ -53,6 +53,21 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void HoldingEWhileTheEyesOpenSkipsTheRestAndLeavesNoEyelids()
+        {
+            StartGame();
+            Assert.True(PointerSimulator.Click(Named("Play")));
+            Assert.True(EngineLoop.RunUntil(() => Shown("ДЕНЬ 1"), 60f), "no day card");
+            var eyelid = (RectTransform)Named("Top bar").transform;
+
+            // The day card lasts 1.4 s and the eyes then open over 1.1 s; the 1.25 s hold ends between.
+            EngineLoop.Run(0.55f);
+            Hold(Key.E, 1.3f);
+            Assert.Equal(AppState.Gameplay, Resolve<AppStateService>().Current);
+            Assert.Equal(0f, eyelid.sizeDelta.y);
+        }
+
+        [Fact]
         public void PauseStopsTimeAndResumeRestoresGameplay()
         {
             StartGameplay(playIntro: false);

@@ -25,7 +25,7 @@ namespace Program.Tests
         private static readonly (string Name, float X, float Y, float Z, float W, float H, float D)[] Parts =
         {
             ("Foundation", 0f, -0.02f, 0f, 8f, 0.1f, 8f), ("Mattress", -2.8f, 0.3f, 3.2f, 2f, 0.25f, 1f),
-            ("Entry door", 0f, 1f, -4f, 1f, 2f, 0.06f), ("Entry knob", 0.4f, 1f, -4.06f, 0.06f, 0.06f, 0.06f),
+            ("Entry door", 0f, 1f, -4f, 1f, 2f, 0.06f), ("Entry knob", -0.4f, 1f, -4.06f, 0.06f, 0.06f, 0.06f),
             ("Book", -3.6f, 0.06f, 0f, 0.12f, 0.04f, 0.18f), ("Book.001", -3.6f, 0.06f, 0.2f, 0.12f, 0.04f, 0.18f),
             ("Dresser", -1f, 0.5f, 3.7f, 1f, 1f, 0.5f), ("Shelf", 0.5f, 0.8f, 3.8f, 1f, 1.6f, 0.3f),
             ("Hacksaw blade", -1.5f, 0.05f, -3.5f, 0.3f, 0.02f, 0.02f), ("Hacksaw frame", -1.5f, 0.1f, -3.5f, 0.32f, 0.02f, 0.02f),

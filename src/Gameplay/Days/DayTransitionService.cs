@@ -129,6 +129,8 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                 intro.Cancel();
                 await watchSkip;
                 ClearBlur();
+                // A skip while the eyes open leaves the eyelids part-closed for the next overlay.
+                SetEyelids(0f);
                 // The fill's parent is the hint root, so this removes the caption and both icons.
                 if (skipFill != null) UnityEngine.Object.Destroy(skipFill.transform.parent.gameObject);
                 if (noise != null)

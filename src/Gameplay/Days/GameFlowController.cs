@@ -326,10 +326,11 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             root.transform.SetParent(transform, false);
             if (_handMaterial == null)
             {
-                // One material is shared by both props and created only once, so its colour comes
-                // from whichever prop is built first.
-                _handMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit")) { color = new Color(0.27f, 0.17f, 0.14f) };
+                // One material is shared by both props and created only once; each prop sets its
+                // own colour when it is built.
+                _handMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"));
             }
+            _handMaterial.color = new Color(0.27f, 0.17f, 0.14f);
 
             for (int side = -1; side <= 1; side += 2)
             {
@@ -380,8 +381,9 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             _handDefinition.InitializeRuntime("story.sacrifice-hand", "Рука");
             if (_handMaterial == null)
             {
-                _handMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit")) { color = new Color(0.57f, 0.35f, 0.28f) };
+                _handMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit"));
             }
+            _handMaterial.color = new Color(0.57f, 0.35f, 0.28f);
 
             // The procedural fallback still reads as a hand: forearm, palm, four fingers and thumb.
             AddHandPart(root.transform, "Forearm", new Vector3(0, 0, -0.11f), new Vector3(0.087f, 0.08f, 0.25f));

@@ -194,7 +194,8 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                 if (furniture == null || !furniture.TryGetComponent(out Renderer renderer)) continue;
                 EnsureCollider(furniture);
                 Transform sockets = new GameObject("Furniture Fragments").transform;
-                sockets.SetParent(furniture, false);
+                // Kept at unit world scale, so the furniture's scale is not applied to the planks again.
+                sockets.SetParent(furniture, true);
                 sockets.SetPositionAndRotation(renderer.bounds.center, Quaternion.identity);
                 // The holder starts inactive, so its planks are neither drawn nor collidable until
                 // something activates it.
@@ -208,7 +209,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                     visual.position += renderer.bounds.center + new Vector3(plank == 0 ? -0.18f : 0.18f, 0.1f * plank, 0f) - BoundsOf(visual).center;
                     MakeFuel(visual, sockets, woodDefinition, 13f);
                 }
-                AxeHitTarget target = furniture.GetComponent<AxeHitTarget>() ?? furniture.gameObject.AddComponent<AxeHitTarget>();
+                AxeHitTarget target = furniture.TryGetComponent(out AxeHitTarget existing) ? existing : furniture.gameObject.AddComponent<AxeHitTarget>();
                 // Only the first two entries, Dresser and Shelf, can break on day 2. All of them
                 // can break on day 3.
                 bool canBreakEarlier = option < 2;
@@ -581,7 +582,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             Bounds part = BoundsOf(leaf);
             Vector3 open = FacingAway(part, interior);
             Vector3 right = Vector3.Cross(Vector3.up, open);
-            Vector3 pivot = part.center - right * Vector3.Dot(part.extents, right);
+            Vector3 pivot = part.center - right * Vector3.Dot(part.extents, Abs(right));
             Transform hinge = Pivot(leaf, handleName != null ? Part(handleName) : null, pivot);
             hinge.name = leafName + " Pivot";
             float angle = Vector3.Dot(Vector3.Cross(Vector3.up, right), open) >= 0f ? 105f : -105f;

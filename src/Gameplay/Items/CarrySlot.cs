@@ -67,7 +67,8 @@ namespace _Project.Develop.Runtime.Gameplay.Items
             // the grip sits at 0.9 however often this is called.
             _restGripPosition = _standingGripPosition;
             _restGripPosition.y *= heightMultiplier;
-            _grip.localPosition = _restGripPosition;
+            // The carry distance set by scrolling is kept.
+            _grip.localPosition = new Vector3(_restGripPosition.x, _restGripPosition.y, _grip.localPosition.z);
         }
 
         // An item is picked up only when this slot is free and the item's

@@ -68,6 +68,9 @@ namespace _Project.Develop.Runtime.Gameplay.Items
                 return false;
             }
 
+            // A holder destroyed without Release is released first, so its carry settings are not
+            // saved as the originals below.
+            Release();
             // Body stays null until the first pickup.
             _body = GetComponent<Rigidbody>();
             if (_placed)
