@@ -129,7 +129,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                 intro.Cancel();
                 await watchSkip;
                 ClearBlur();
-                // A skip while the eyes open leaves the eyelids part-closed for the next overlay.
+                // Opened on every exit, so a skip while the eyes open leaves no eyelids on the overlay.
                 SetEyelids(0f);
                 // The fill's parent is the hint root, so this removes the caption and both icons.
                 if (skipFill != null) UnityEngine.Object.Destroy(skipFill.transform.parent.gameObject);
