@@ -151,7 +151,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
             _leaving = true;
             _pause.SetInteractable(false);
             Select(null); // Сцена закрываемого попапа выключается раньше загрузки следующей.
-            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo("MainScene"));
+            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo(Scenes.MainScene));
         }
 
         private void UnsubscribeFromPause()

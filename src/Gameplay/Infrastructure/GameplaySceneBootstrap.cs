@@ -328,7 +328,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
         {
             var switcher = _container.Resolve<SceneSwitcherService>();
             var coroutines = _container.Resolve<ICoroutinesPerformer>();
-            coroutines.StartPerform(switcher.ProcessSwitchTo("MainScene"));
+            coroutines.StartPerform(switcher.ProcessSwitchTo(Scenes.MainScene));
         }
     }
 }

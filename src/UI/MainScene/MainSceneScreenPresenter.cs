@@ -104,7 +104,7 @@ namespace _Project.Develop.Runtime.UI.MainScene
             // The scene switch runs as a coroutine, so this handler returns before the switch
             // finishes.
             _coroutines.StartPerform(
-                _sceneSwitcher.ProcessSwitchTo("GameplayScene", new GameplayInputArgs(true)));
+                _sceneSwitcher.ProcessSwitchTo(Scenes.Gameplay, new GameplayInputArgs(true)));
         }
 
         private void OnExitClicked()
