@@ -32,8 +32,7 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Objects
             get
             {
                 // The null check comes first, so the switch never reads from a missing flow.
-                bool controllerCanFocus = base.CanFocus && _flow != null;
-                return controllerCanFocus && _action switch
+                return base.CanFocus && _flow != null && _action switch
                 {
                     StoryAction.StayWithBaby => _flow.CanStayWithBaby,
                     StoryAction.GiveWarmth => _flow.CanGiveWarmth,

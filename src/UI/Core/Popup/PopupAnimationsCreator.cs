@@ -21,16 +21,14 @@ namespace _Project.Develop.Runtime.UI.Core.Popup
                     return DOTween.Sequence();
 
                 case PopupAnimationTypes.Expand:
-                    Sequence sequence = DOTween.Sequence()
+                    return DOTween.Sequence()
                         .Append(anticlicker.DOFade(anticlickerMaxAlpha, 0.2f).From(0))
                         .Join(body.transform.DOScale(1f, 0.5f).From(0).SetEase(Ease.OutBack));
-                    return sequence;
 
                 case PopupAnimationTypes.Fade:
-                    sequence = DOTween.Sequence()
+                    return DOTween.Sequence()
                         .Append(anticlicker.DOFade(anticlickerMaxAlpha, 0.2f).From(0))
                         .Join(body.DOFade(1, 0.3f).From(0));
-                    return sequence;
 
                 default:
                     throw new ArgumentException("animationType");
@@ -40,8 +38,7 @@ namespace _Project.Develop.Runtime.UI.Core.Popup
         public static Sequence CreateHideAnimation(CanvasGroup body, Image anticlicker, 
             PopupAnimationTypes animationType, float anticlickerMaxAlpha)
         {
-            Sequence sequence = DOTween.Sequence();
-            return sequence;
+            return DOTween.Sequence();
         }
     }
 }
