@@ -18,7 +18,7 @@ namespace _Project.Develop.Runtime.UI.Settings
         private int _currentIndex = -1;
 
         /// <summary>
-        /// —рабатывает при переключении вкладки.
+        /// Срабатывает при переключении вкладки.
         /// </summary>
         public event Action<int> TabChanged;
 
@@ -70,7 +70,7 @@ namespace _Project.Develop.Runtime.UI.Settings
         }
 
         /// <summary>
-        /// ѕовторно собирает навигацию после т?кущего отображения элементов.
+        /// Повторно собирает навигацию после текущего отображения элементов.
         /// </summary>
         public void RefreshNavigation()
         {
