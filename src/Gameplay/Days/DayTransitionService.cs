@@ -609,8 +609,8 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                 // For example, a 5 s clip holds 1.7 s, and a clip of 3.3 s or less holds nothing.
                 await HoldAsync(Mathf.Max(0f, painLength - 2.4f - .9f), token);
                 await playRadio(token);
-                string source = InEnglish ? "Made for the game jam\nSpecial thanks to Robin Ashvale" : "Подготовлено для геймджема\nОтдельная благодарность — Robin Ashvale";
-                await ShowTextCardAsync("Дотла\n<size=52%>to ashes</size>\n\n<size=52%>" + source + "</size>", 6.5f, token);
+                string credits = InEnglish ? "Made for the game jam\nSpecial thanks to Robin Ashvale" : "Подготовлено для геймджема\nОтдельная благодарность — Robin Ashvale";
+                await ShowTextCardAsync("Дотла\n<size=52%>to ashes</size>\n\n<size=52%>" + credits + "</size>", 6.5f, token);
                 completed = true;
             }
             finally

@@ -10,7 +10,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
         private readonly BabyFeedingIntake _baby;
         private readonly StoveController _stove;
 
-        private float _heatAtAttempt;
+        private float _startHeat;
         private float _elapsed;
         private readonly float _coolingSeconds;
         private bool _coolingStarted;
@@ -35,7 +35,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             {
                 _coolingStarted = true;
                 // Captured once, on the first fed frame, so the ramp runs from that heat.
-                _heatAtAttempt = _stove.Heat;
+                _startHeat = _stove.Heat;
             }
 
             _elapsed += deltaTime;
@@ -43,7 +43,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             // Zero cooling time jumps straight to critical heat; Mathf.Lerp clamps progress above
             // 1.
             float progress = _coolingSeconds > 0f ? _elapsed / _coolingSeconds : 1f;
-            float target = Mathf.Lerp(_heatAtAttempt, _stove.CriticalHeat, progress);
+            float target = Mathf.Lerp(_startHeat, _stove.CriticalHeat, progress);
             // Min keeps heat from ever rising. From 80 toward 20 over 10 s, 5 s gives 50.
             _stove.SetHeat(Mathf.Min(_stove.Heat, target));
         }

@@ -119,7 +119,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             _dialogues = dialogues;
             _playEndingRadio = playEndingRadio;
             _returnToMenu = returnToMenu;
-            _transition = new DayTransitionService(appState, transform, _fadeDuration, 32767);
+            _transition = new DayTransitionService(appState, transform, _fadeDuration, short.MaxValue);
             // The pain sound gets its own runtime source routed through the supplied mixer group.
             _painSource = gameObject.AddComponent<AudioSource>();
             _painSource.playOnAwake = false;
@@ -297,10 +297,10 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                 // A cancellation that arrives after the animation still stops the prop from being
                 // created.
                 lifetime.Token.ThrowIfCancellationRequested();
-                Carryable object_ = legs ? CreateSacrificeLegs() : CreateSacrificeHand();
-                _sacrificeHand = object_.GetComponent<FuelItem>();
+                Carryable prop = legs ? CreateSacrificeLegs() : CreateSacrificeHand();
+                _sacrificeHand = prop.GetComponent<FuelItem>();
                 _sacrificeHand.RequiresRelease = true;
-                if (!carry.PlaceInHand(object_))
+                if (!carry.PlaceInHand(prop))
                 {
                     throw new InvalidOperationException("Could not place the sacrifice prop in the player's grip.");
                 }
@@ -566,10 +566,9 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                 // plain fade.
                 bool isSacrifice = _sacrificeBurned && day == CurrentDay + 1;
                 Camera camera = isSacrifice ? _hero.Character.GetComponentInChildren<Camera>() : null;
-                CancellationToken switchToken = lifetime.Token;
                 await _transition.RunAsync(
                     () => StartDay(day, isSacrifice),
-                    switchToken,
+                    lifetime.Token,
                     camera != null ? camera.transform : null,
                     isSacrifice ? _sacrificeTiming : null,
                     isSacrifice ? _hero.Character.GetComponent<CharacterController>() : null,

@@ -360,7 +360,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                 : fridgeDoor;
             if (Part("Fridge body") is Transform fridgeBody && restoredLeaf != null)
             {
-                Bounds fridge = BoundsOf(restoredLeaf), body = BoundsOf(fridgeBody);
+                Bounds leafBounds = BoundsOf(restoredLeaf), body = BoundsOf(fridgeBody);
                 EnsureCollider(fridgeBody);
                 var fridgeCollider = fridgeBody.GetComponent<Collider>();
                 var door = restoredHinge;
@@ -370,7 +370,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
 
                 // Unit axis along the leaf's thin side, pointing from the fridge body's center
                 // toward the door leaf.
-                Vector3 inward = FacingAway(fridge, body.center);
+                Vector3 inward = FacingAway(leafBounds, body.center);
                 foreach (string foodName in new[] { "Baby_Food", "Final_Baby_Food" })
                 {
                     Transform food = Prototype(foodName);
@@ -381,14 +381,14 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                     // The final food sits lower, .72 of the door's half-height below its center,
                     // against .18 for the first.
                     float height = foodName == "Final_Baby_Food" ? .72f : .18f;
-                    Vector3 interior = fridge.center - Vector3.up * fridge.extents.y * height;
+                    Vector3 interior = leafBounds.center - Vector3.up * leafBounds.extents.y * height;
 
                     var probe = new Ray(interior + inward * .2f + Vector3.up * .12f, -inward);
                     // A probe hit puts the shelf at the body's far side plus .16 m, and never
                     // nearer than .15 m. For example, centers level with extents of .35 along the
                     // axis give .51. A miss falls back to -.17.
                     float backDepth = fridgeCollider != null && fridgeCollider.Raycast(probe, out RaycastHit backHit, .43f)
-                        ? Mathf.Max(.15f, Vector3.Dot(fridgeCollider.bounds.center - fridge.center, inward)
+                        ? Mathf.Max(.15f, Vector3.Dot(fridgeCollider.bounds.center - leafBounds.center, inward)
                             + Vector3.Dot(fridgeCollider.bounds.extents, Abs(inward)) + .16f)
                         : -.17f;
 
@@ -397,7 +397,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
                     shelf.SetPositionAndRotation(interior + inward * backDepth, Quaternion.LookRotation(inward));
                     // Width is at least .32 m, otherwise 83% of the door's larger horizontal size.
                     // A .6 m door gives .498.
-                    shelf.GetComponent<BoxCollider>().size = new Vector3(Mathf.Max(.32f, Mathf.Max(fridge.size.x, fridge.size.z) * .83f), .045f, .21f);
+                    shelf.GetComponent<BoxCollider>().size = new Vector3(Mathf.Max(.32f, Mathf.Max(leafBounds.size.x, leafBounds.size.z) * .83f), .045f, .21f);
                     food.position = shelf.position + Vector3.up * .14f + inward * .02f;
                 }
             }
@@ -485,8 +485,8 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             key.name = "Ключ от подвала";
             key.transform.SetParent(_runtime, false);
             Vector3 facing;
-            Transform restoredHinge = Part("Fridge door");
-            facing = restoredHinge != null ? FacingAway(BoundsOf(restoredHinge), surface.center) : Vector3.forward;
+            Transform fridgeDoor = Part("Fridge door");
+            facing = fridgeDoor != null ? FacingAway(BoundsOf(fridgeDoor), surface.center) : Vector3.forward;
             // Offset sideways by the surface's smaller half-extent plus .12 m, then .2 m back
             // against the facing.
             Vector3 side = Vector3.Cross(Vector3.up, facing) * (Mathf.Min(surface.extents.x, surface.extents.z) + .12f) - facing * .2f;
@@ -522,11 +522,11 @@ namespace _Project.Develop.Runtime.Gameplay.Days
 
         private BabyCare SetupBaby(GameFlowController flow, DayWorldState world)
         {
-            var preparedAtCellarDoor = _house.GetComponentInChildren<BabyFace>();
+            var preparedFace = _house.GetComponentInChildren<BabyFace>();
             // The baby head is taken from a prepared BabyFace's parent when one exists, and
             // otherwise looked up by name.
-            Transform head = preparedAtCellarDoor != null && preparedAtCellarDoor.transform.parent != null
-                ? preparedAtCellarDoor.transform.parent
+            Transform head = preparedFace != null && preparedFace.transform.parent != null
+                ? preparedFace.transform.parent
                 : Part("Baby head");
             if (head == null || world.Baby == null) return null;
             Bounds cradle = BoundsOf(head);

@@ -30,14 +30,14 @@ namespace _Project.Develop.Runtime.Gameplay.Dialogues
             ResourcesAssetsLoader assetsLoader = container.Resolve<ResourcesAssetsLoader>();
             SceneUnityObjects sceneObjects = container.Resolve<SceneUnityObjects>();
             
-            DialogueRunner sceneRunner = assetsLoader.Load<DialogueRunner>("Dialogues/DialogueRunner");
+            DialogueRunner runnerPrefab = assetsLoader.Load<DialogueRunner>("Dialogues/DialogueRunner");
             // The runner is a fresh instance of the loaded prefab, so the prefab asset itself is
             // never driven by dialogue.
-            DialogueRunner runner = sceneObjects.Own(UnityEngine.Object.Instantiate(sceneRunner));
+            DialogueRunner runner = sceneObjects.Own(UnityEngine.Object.Instantiate(runnerPrefab));
             
             Transform popupsLayer = container.Resolve<GameplayUIRoot>().PopupsLayer;
             DialogueView view = sceneObjects.Own(container.Resolve<ViewsFactory>()
-                .Create<DialogueView>("Dialogue", popupsLayer));
+                .Create<DialogueView>(ViewIDs.Dialogue, popupsLayer));
             DialoguePresenter presenter = container.Resolve<GameplayPresentersFactory>()
                 .ConfigureDialoguePresenter(runner.GetComponent<DialoguePresenter>(), view);
             // This presenter is the runner's only presenter, so every line and option goes through

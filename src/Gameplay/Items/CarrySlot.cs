@@ -224,9 +224,9 @@ namespace _Project.Develop.Runtime.Gameplay.Items
             // grip's space, so mouse x turns around the view's up axis and
             // mouse y around its right axis.
             var viewInGrip = Quaternion.Inverse(_grip.rotation) * _view.rotation;
-            var worldSpin = viewInGrip * screenSpin * Quaternion.Inverse(viewInGrip);
+            var gripSpin = viewInGrip * screenSpin * Quaternion.Inverse(viewInGrip);
             // Pre-multiplying applies the spin in grip space, where _heldRotation lives.
-            _heldRotation = worldSpin * _heldRotation;
+            _heldRotation = gripSpin * _heldRotation;
         }
 
         void LateUpdate()

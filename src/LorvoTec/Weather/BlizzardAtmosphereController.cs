@@ -47,7 +47,7 @@ namespace LorvoTec.Weather
 
         private bool _running = true;
         private bool _outsideAllowed = true;
-        private float _smoothedGust;
+        private float _currentWindStrength;
         private float _exposure;
         private float _nextGust;
         private float _gustEnd;
@@ -70,7 +70,7 @@ namespace LorvoTec.Weather
         private int _fogExclusionCount;
 
         /// <summary>Current wind strength after gusts and outdoor exposure.</summary>
-        public float CurrentWindStrength => _smoothedGust;
+        public float CurrentWindStrength => _currentWindStrength;
 
         /// <summary>World-space wind vector applied to snow and ground systems.</summary>
         internal Vector3 CurrentWind { get; private set; }
@@ -152,14 +152,14 @@ namespace LorvoTec.Weather
             // second). Without one, _smoothing is the rate (2.5 gives 0.4 s).
             float changeSpeed = _config != null ? 1f / Mathf.Max(0.01f, _config.BlendSeconds) : _smoothing;
             _exposure = Mathf.MoveTowards(_exposure, degraded ? 1f : 0f, changeSpeed * Time.deltaTime);
-            float deterministicGust = _config != null ? UpdateGust() : Mathf.PerlinNoise(Time.time * _gustFrequency, 13.73f);
+            float gust = _config != null ? UpdateGust() : Mathf.PerlinNoise(Time.time * _gustFrequency, 13.73f);
             float strength = _config != null ? _config.GustStrength : _gustStrength;
             // The gust can push intensity above its base. For example, 0.85 * (1 + 1 * 0.65) =
             // 1.40 clamps to 1, and with no gust it stays at 0.85.
-            float intensity = Mathf.Clamp01(_weatherIntensity * (1f + deterministicGust * strength));
+            float intensity = Mathf.Clamp01(_weatherIntensity * (1f + gust * strength));
             float target = intensity * _exposure;
             // Assigned directly each frame; the exposure ramp is the only easing.
-            _smoothedGust = target;
+            _currentWindStrength = target;
             _rig.SetIntensity(target);
 
             Vector3 horizontal = Vector3.ProjectOnPlane(_windDirection, Vector3.up);
@@ -169,7 +169,7 @@ namespace LorvoTec.Weather
             horizontal = horizontal.normalized;
             // Example: speed 10, gust 0, intensity 0.85 gives a scale of 0.55 * 0.9475 ≈ 0.52, so
             // the wind is about (5.2, -0.47, 0) along +X.
-            Vector3 wind = (horizontal * _windSpeed + Vector3.down * 0.9f) * (Mathf.Lerp(0.55f, 1f + strength, deterministicGust) * Mathf.Lerp(0.65f, 1f, intensity));
+            Vector3 wind = (horizontal * _windSpeed + Vector3.down * 0.9f) * (Mathf.Lerp(0.55f, 1f + strength, gust) * Mathf.Lerp(0.65f, 1f, intensity));
             CurrentWind = wind;
             ApplyWind(_nearSnow, wind * 0.65f);
             ApplyWind(_farSnow, wind * 1.45f);
@@ -189,14 +189,14 @@ namespace LorvoTec.Weather
             {
                 // Whiteout tracks exposure only when enabled and the base intensity is above zero.
                 float whiteout = _config.EnableWhiteout && _weatherIntensity > 0f ? _exposure : 0f;
-                _shells?.Update(_config, _playerCamera.position, CurrentWind, target, deterministicGust, whiteout, Time.deltaTime);
+                _shells?.Update(_config, _playerCamera.position, CurrentWind, target, gust, whiteout, Time.deltaTime);
             }
             if (_config != null)
             {
                 // Inside an exclusion box, the scene fog snapshot is restored instead of the
                 // weather fog.
                 if (suppressedByWeatherVolume) RestoreFog();
-                else ApplyFog(target, deterministicGust, _config.EnableWhiteout && _weatherIntensity > 0f ? _exposure : 0f);
+                else ApplyFog(target, gust, _config.EnableWhiteout && _weatherIntensity > 0f ? _exposure : 0f);
             }
         }
 
@@ -308,7 +308,7 @@ namespace LorvoTec.Weather
             Shader.SetGlobalInteger(FogVolumeCount, 0);
             _fogExclusionCount = 0;
             if (_rig != null) _rig.SetIntensity(0f);
-            _smoothedGust = 0f;
+            _currentWindStrength = 0f;
             if (_windAudio != null) _windAudio.volume = 0f;
             SetParticleOpacity(0f);
             if (_groundDrift != null) { var emission = _groundDrift.emission; emission.rateOverTime = 0f; }

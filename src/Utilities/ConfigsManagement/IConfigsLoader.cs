@@ -9,6 +9,6 @@ namespace _Project.Develop.Runtime.Utilities.ConfigsManagement
         /// <summary>
         /// Coroutine style: the loaded configs come to the callback keyed by their Type.
         /// </summary>
-        IEnumerator LoadAsync(Action<Dictionary<Type, object>> onConficgLoaded);
+        IEnumerator LoadAsync(Action<Dictionary<Type, object>> onConfigsLoaded);
     }
 }

@@ -30,7 +30,7 @@ namespace _Project.Develop.Runtime.Utilities.ConfigsManagement
             _assetsLoader = assetsLoader;
         }
 
-        public IEnumerator LoadAsync(Action<Dictionary<Type, object>> onConficgLoaded)
+        public IEnumerator LoadAsync(Action<Dictionary<Type, object>> onConfigsLoaded)
         {
             var configs = new Dictionary<Type, object>();
 
@@ -45,7 +45,7 @@ namespace _Project.Develop.Runtime.Utilities.ConfigsManagement
                 yield return null;
             }
 
-            onConficgLoaded?.Invoke(configs);
+            onConfigsLoaded?.Invoke(configs);
         }
     }
 }

@@ -33,9 +33,9 @@ namespace _Project.Develop.Runtime.Utilities.Localization
             // lines from the previous locale.
             _table = null;
 
-            var table = LocalizationSettings.StringDatabase.GetTableAsync("Game");
+            var operation = LocalizationSettings.StringDatabase.GetTableAsync("Game");
 
-            table.Completed += completed =>
+            operation.Completed += completed =>
             {
                 if (_disposed || request != _request)
                 {

@@ -19,8 +19,8 @@ namespace _Project.Develop.Runtime.Gameplay.Characters.Movements.Movement
             
             // Clamping stops diagonal input from going faster. Input of (1,0,1), length 1.41,
             // still moves at _speed, while shorter input moves proportionally slower.
-            var inputDirection = Vector3.ClampMagnitude(direction, 1f) * _speed;
-            _motor.SetHorizontalVelocity(inputDirection);
+            var velocity = Vector3.ClampMagnitude(direction, 1f) * _speed;
+            _motor.SetHorizontalVelocity(velocity);
         }
     }
 }
