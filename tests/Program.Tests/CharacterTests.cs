@@ -232,13 +232,6 @@ namespace Program.Tests
 
         private float Pitch() => Mathf.DeltaAngle(0f, _camera.transform.localEulerAngles.x);
 
-        private static void Look(Vector2 delta)
-        {
-            InputDevicesState.MoveMouse(delta);
-            EngineLoop.Step();
-            EngineLoop.Step();
-        }
-
         /// <summary>Taps Space and returns the body's highest point over the next seconds.</summary>
         private float Jump(float seconds = 0.6f)
         {

@@ -101,6 +101,14 @@ namespace Program.Tests
             EngineLoop.Step();
         }
 
+        /// <summary>Moves the mouse by a delta and runs two frames, so the look controllers take it.</summary>
+        protected static void Look(Vector2 delta)
+        {
+            InputDevicesState.MoveMouse(delta);
+            EngineLoop.Step();
+            EngineLoop.Step();
+        }
+
         protected static T Find<T>() where T : Object => Object.FindAnyObjectByType<T>();
 
         /// <summary>Updates the hero's controllers each frame, as GameplaySceneBootstrap.Update does.</summary>

@@ -515,12 +515,5 @@ namespace Program.Tests
         }
 
         private string Label(string path) => _ui.InteractionHint.transform.Find(path).GetComponent<TMP_Text>().text;
-
-        private static void Look(Vector2 delta)
-        {
-            InputDevicesState.MoveMouse(delta);
-            EngineLoop.Step();
-            EngineLoop.Step();
-        }
     }
 }
